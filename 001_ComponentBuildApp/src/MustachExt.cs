@@ -1,0 +1,22 @@
+namespace ComponentBuildApp;
+
+using Mustache;
+
+/// <summary>
+/// Fills mustache placeholders in a string from an object.
+/// </summary>
+public static class MustachExt
+{
+	public static string ToTemplateCompile(this string template,object data)
+	{
+        // Strings with no {{ }} pair are returned unchanged without compiling a template.
+        if (template.Contains("{{") && template.Contains("}}"))
+        {
+            FormatCompiler compiler = new FormatCompiler();
+            Generator generator = compiler.Compile(template);
+            string result = generator.Render(data);
+            return result;
+        }
+        else return template;
+    }
+}
