@@ -1,5 +1,3 @@
-using ElviTor.Component.Common.Mover.Collections.Generic;
-using ElviTor.Component.Ui.Views;
 using ElviTor.Libs;
 using ElviTor.Libs.Common;
 using ElviTor.Libs.Models;
@@ -37,10 +35,14 @@ namespace ElviTor.Component.Common
 
         public static void initRegisterTags()
         {
+            compiler.RegisterTag(new FormTagDefinition(), true);
+            compiler.RegisterTag(new FirstTagDefinition(), true);
+            compiler.RegisterTag(new JoinTagDefinition(), true);
         }
 
         /// <summary>
-        /// Finds {{resource.x}} tags but so far returns the input unchanged.
+        /// Replaces each {{resource.x}} tag of a known static file with its text content, or its
+        /// base64 where the content is empty.
         /// </summary>
         public static string ToToMustacheCombineStaticResource(this string input, Dictionary<string, StaticFiles> dic)
         {
@@ -56,7 +58,8 @@ namespace ElviTor.Component.Common
                     string resource = match.Groups["field"].Value;
                     if (dic.ContainsKey(resource))
                     {
-
+                        var file = dic[resource];
+                        input = input.Replace(match.Value, string.IsNullOrEmpty(file.content) ? file.base64 : file.content);
                     }
                 }
             }

@@ -275,7 +275,7 @@ namespace ElviTor.Component.IComponents
 
         public override void Run()
         {
-            inputDatasWithType = GetObjectAsType<TS, TS1>(inputDatas);
+            inputDatasWithType = GetObjectAsType<TS, TS1, TS2>(inputDatas);
             BaseComponentRunResult();
         }
 

@@ -9,7 +9,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 using ElviTor.Common;
-using ElviTor.Component.Commons;
 using ElviTor.Component.Common;
 using ElviTor.Component.Configs;
 using ElviTor.Component.Exceptions;
@@ -392,6 +391,7 @@ namespace ElviTor.Component.IComponents
                             {
                                 data = data.ToCompileMustacheUiPathConfig(ApplicationPropertiesFunc);
                             }
+                            ((JProperty)json).Value = data;
                         }
 
                     }

@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using ElviTor.Component.Common;
 using ElviTor.Libs;
-using ElviTor.Libs.Collentors;
-using ElviTor.Libs.Logs;
 
 namespace ElviTor.Component.IComponents
 {

@@ -1,5 +1,4 @@
 using ElviTor.Common;
-using ElviTor.Common.Http.RequestOrResult;
 using ElviTor.Libs;
 using ElviTor.Libs.Models;
 using Jint.Native;
@@ -147,9 +146,7 @@ namespace ElviTor.Component.IComponents
             {
                 if (Vars.ComplexVarConfigs.ContainsKey(identify.ComplexWebFlowId.ToString()))
                 {
-                    // Inside a sub-flow this compares the name against Id, not Name, unlike the
-                    // main-flow lookup below.
-                    return Vars.ComplexVarConfigs[identify.ComplexWebFlowId.ToString()].Where(u => u.Id == name)?.FirstOrDefault()?.vType ?? string.Empty;
+                    return Vars.ComplexVarConfigs[identify.ComplexWebFlowId.ToString()].Where(u => u.Name == name)?.FirstOrDefault()?.vType ?? string.Empty;
                 }
             }
             if (!string.IsNullOrEmpty(name))

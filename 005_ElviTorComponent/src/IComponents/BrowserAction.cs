@@ -85,5 +85,6 @@ public enum BrowserAction
     MousePressed,
     MousePressedXY,
     LoadExtension,
-    ClickRelative
+    ClickRelative,
+    None
 }

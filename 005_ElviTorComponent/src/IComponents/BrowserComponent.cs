@@ -7,8 +7,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using ElviTor.Component.Common;
 using ElviTor.Libs;
-using ElviTor.Libs.Collentors;
-using ElviTor.Libs.Logs;
 
 namespace ElviTor.Component.IComponents
 {
@@ -422,7 +420,7 @@ namespace ElviTor.Component.IComponents
             {
                 // Unlike the non-browser levels, this runs even when inputDatasWithType is null
                 // and does not set IsValid.
-                ComponentRun(inputDatasWithType, out TR1 result);
+                ComponentRun((TS)inputDatasWithType, out TR1 result);
                 this.outputDatas = result;
             }
         }

@@ -62,9 +62,9 @@ namespace ElviTor.Component.LogicComponent
                         }
                     }
                 }
-                catch (BreakException ex)
+                catch (BreakException)
                 {
-                    throw ex;
+                    break;
                 }
                 catch (ContinueException)
                 {

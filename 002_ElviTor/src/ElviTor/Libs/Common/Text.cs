@@ -47,10 +47,7 @@ namespace ElviTor.Libs.Common
                 for (int j = 0; j < mc.Count; j++)
                 {
                     System.Text.RegularExpressions.Match ma = mc[j];
-                    // The group-name array is indexed by match number, not by group. Match 0 reads
-                    // group name "0" (the whole match), and a later match can run past the array
-                    // or pick an unrelated group.
-                    string url = ma.Result("${" + names[j] + "}");
+                    string url = ma.Result("${" + names[0] + "}");
                     // Re-runs the same pattern over the extracted text so the template can
                     // rearrange the captured parameters.
                     url = System.Text.RegularExpressions.Regex.Replace(url, strreg, strrpls);

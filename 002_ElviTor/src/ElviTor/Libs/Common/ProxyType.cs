@@ -1,0 +1,7 @@
+namespace ElviTor.Libs.Common
+{
+    public enum ProxyType
+    {
+        None
+    }
+}

@@ -1,0 +1,10 @@
+namespace ElviTor.Models.BaseComponent
+{
+    /// <summary>
+    /// How a UI form event is acknowledged.
+    /// </summary>
+    public class AckConfig
+    {
+        public int ack_type { get; set; }
+    }
+}
