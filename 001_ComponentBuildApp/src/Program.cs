@@ -205,7 +205,7 @@ internal class Program
         process.StartInfo = new ProcessStartInfo
         {
             FileName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "sdk", RuntimeInformation.IsOSPlatform(OSPlatform.Windows) ? "dotnet.exe" : "dotnet"),
-            Arguments = $"build -c {o.Configuration} -r {targetOS} \"{ComponentProjectFile}\"  -p:NoWarn=NU1605 --nowarn:MSB3277,MSB3202,NU1503,CS1591,CS0168",
+            Arguments = $"build -c {o.Configuration} {(o.isEditor == "true" ? "-r " + targetOS : "")} \"{ComponentProjectFile}\"  -p:NoWarn=NU1605 --nowarn:MSB3277,MSB3202,NU1503,CS1591,CS0168",
             UseShellExecute = false,
             RedirectStandardOutput = true,
             RedirectStandardError = true,
@@ -633,7 +633,7 @@ internal class Program
                 var runtime = obj["runtime"].First as JProperty;
                 Console.WriteLine(propertyjson.Name + ":" + runtime.Name);
                 // Add throws on a duplicate key, so a package listed twice would stop the build.
-                deps.Add(propertyjson.Name.Replace("/", "\\"), Path.GetFileNameWithoutExtension(runtime.Name.Replace("/", "\\")) + ".dll");
+                deps.Add(propertyjson.Name.Replace("/", "\\"), Path.GetFileNameWithoutExtension(runtime.Name) + ".dll");
             }
         } 
         Console.WriteLine(string.Format("deps：{0} :{1}", deps?.Count,JsonConvert.SerializeObject(deps)));
