@@ -23,7 +23,7 @@ namespace ElviTor.Component.Common
         /// below.
         /// </summary>
         private static readonly Regex NotKeywordRegex = new Regex(
-         @"\{\{(?!i\}\}|#UI|Objects|item\}\}|FLOW|FlowVar|CurrentComplexVar|STATIC|ARG|ENV|global|Exception\}\}|ExceptionType\}\}|#first|/first)(?<field>[^\}]+?)\}\}");
+         @"\{\{(?!i\}\}|#UI|Objects|item\}\}|FLOW|FlowVar|CurrentComplexVar|STATIC|ARG|ENV|global|Exception\}\}|ExceptionType\}\}|#first|/first|#join)(?<field>[^\}]+?)\}\}");
 
 
         /// <summary>
@@ -153,10 +153,11 @@ namespace ElviTor.Component.Common
                 }
                 else
                 {
-                    // Outside a complex flow the prefixes are removed and then re-added. Names
-                    // that start with a known object key go to Objects.; every other name goes to
-                    // FlowVar.
-                    input = input.Replace("FlowVar.", "").Replace("Objects.", "");
+                    // Outside a complex flow the prefixes are removed from plain tags and then
+                    // re-added. Names that start with a known object key go to Objects.; every
+                    // other name goes to FlowVar. A registered tag's arguments, as in
+                    // {{#join FlowVar.list}}, keep their paths.
+                    input = Regex.Replace(input, @"\{\{(?!#)[^\}]*\}\}", m => m.Value.Replace("FlowVar.", "").Replace("Objects.", ""));
                     var matches = NotKeywordRegex.Matches(input);
                     if (matches.Count > 0)
                     {

@@ -1,0 +1,109 @@
+using ElviTor.Common;
+using ElviTor.Component;
+using ElviTor.Component.IComponents;
+using ElviTor.IComponents;
+using ElviTor.Libs;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Program.Tests.Sdk
+{
+    public class BrowserStepTests
+    {
+        /// <summary>A browser step as a component author writes one: click, then report the reply's data.</summary>
+        private sealed class ClickStep : BrowserComponent<string, string, JObject>
+        {
+            protected override int TimeOut { get; set; } = 500;
+            protected override int DelayNext { get; set; } = 0;
+            public override BrowserAction BrowserAction { get; set; } = BrowserAction.Click;
+
+            protected override void ComponentRun(string source, out string result)
+            {
+                result = "clicked " + BrowserReturnModel?.data;
+            }
+        }
+
+        private static ClickStep NewStep(Browser browser)
+        {
+            var step = new ClickStep
+            {
+                BaseManager = new BaseComponentRunManager { Logger = new ComponentLogger(), Browser = new BrowserOperate() },
+                CurrentObjectNameConfig = new InputType("web")
+            };
+            step.Languages.ToLoadLanguage("zh", "{\"Name\":\"Click\"}");
+            step.componentConfig = JToken.Parse("{\"selector\":\"#ok\"}");
+            if (browser != null)
+            {
+                step.BaseManager.Vars.Objects["web"] = browser;
+            }
+            return step;
+        }
+
+        [Fact]
+        public void ClickStepSendsTheRequestAndReadsTheHostsReply()
+        {
+            var oldFuncs = BaseComponentFuncs.Browser;
+            var oldOut = Console.Out;
+            var sent = new List<BrowserRequest>();
+            bool recorded = false;
+            var reply = new BrowserReturnModel { state = true, data = "#ok", message = "done" };
+            var closed = new List<(int, string, int, bool)>();
+            try
+            {
+                BaseComponentFuncs.Browser = new BrowserFunc
+                {
+                    SendOperateFunc = request =>
+                    {
+                        sent.Add(request);
+                        var controlId = request.data.actions[0].controlid;
+                        recorded = CommonBrowserOperate.AllBrowserOperate.TryGetValue(controlId, out var stored) && stored == request;
+                        CommonBrowserOperate.AllBrowserReturnMsg[controlId] = reply;
+                        return null;
+                    },
+                    CloseFunc = (runId, winId, type, isDefault) =>
+                    {
+                        closed.Add((runId, winId, type, isDefault));
+                        return true;
+                    }
+                };
+                var browser = new Browser { WinId = "w1", runId = 7, browserType = 0 };
+
+                var step = NewStep(browser);
+                step.Execute();
+                var request = Assert.Single(sent);
+                Assert.True(recorded);
+                Assert.Equal("browserControl.replay.start", request.datatype);
+                Assert.Equal("w1", request.winId);
+                Assert.Equal("click", request.data.actions[0].type);
+                Assert.Equal("#ok", (string)((JObject)request.data.actions[0].control)["selector"]);
+                Assert.Equal("clicked #ok", step.outputDatas);
+                Assert.False(CommonBrowserOperate.AllBrowserReturnMsg.ContainsKey(request.data.actions[0].controlid));
+
+                reply = new BrowserReturnModel { state = false, message = "element missing" };
+                var failed = NewStep(browser);
+                var ex = Assert.ThrowsAny<Exception>(() => failed.Execute());
+                Assert.Contains("element missing", ex.Message);
+                Assert.Equal(string.Empty, failed.outputDatas);
+
+                sent.Clear();
+                var log = new StringWriter();
+                Console.SetOut(log);
+                var missing = NewStep(null);
+                missing.ObjectType = BaseComponent.ObjectTypeEnum.Create;
+                missing.Execute();
+                Assert.Contains("[Error] 操作失败", log.ToString());
+                Assert.Empty(sent);
+                Assert.Throws<Exception>(() => NewStep(null).Execute());
+                Assert.Empty(sent);
+
+                browser.Close();
+                Assert.Equal((7, "w1", 0, false), Assert.Single(closed));
+            }
+            finally
+            {
+                Console.SetOut(oldOut);
+                BaseComponentFuncs.Browser = oldFuncs;
+            }
+        }
+    }
+}
