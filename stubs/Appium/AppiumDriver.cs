@@ -20,8 +20,6 @@ namespace OpenQA.Selenium.Appium
 
         protected AppiumDriver(Uri remoteAddress, AppiumOptions options)
         {
-            ArgumentNullException.ThrowIfNull(remoteAddress);
-            ArgumentNullException.ThrowIfNull(options);
             Capabilities = options.ToSessionCapabilities();
             string[] size = (Capabilities["deviceScreenSize"]?.ToString() ?? "").Split('x');
             if (size.Length != 2 || !int.TryParse(size[0], out _screenWidth) || !int.TryParse(size[1], out _screenHeight)
@@ -188,18 +186,8 @@ namespace OpenQA.Selenium.Appium
             _node = node;
         }
 
-        public string TagName => Run(() => _node.Name);
-
-        public string Text => Run(() => _node.GetAttribute("text"));
-
-        public string GetAttribute(string attributeName)
-        {
-            return Run(() => _node.HasAttribute(attributeName) ? _node.GetAttribute(attributeName) : null);
-        }
-
         public void SendKeys(string text)
         {
-            ArgumentNullException.ThrowIfNull(text);
             Run(() =>
             {
                 _node.SetAttribute("text", _node.GetAttribute("text") + text);

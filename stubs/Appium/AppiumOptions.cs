@@ -8,11 +8,6 @@ namespace OpenQA.Selenium.Appium
     {
         public const string DefaultScreenSize = "1080x1920";
 
-        public void AddAdditionalCapability(string capabilityName, object capabilityValue)
-        {
-            AddAdditionalOption(capabilityName, capabilityValue);
-        }
-
         public override ICapabilities ToCapabilities()
         {
             return GenerateDesiredCapabilities(true).AsReadOnly();

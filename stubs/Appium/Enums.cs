@@ -3,8 +3,6 @@ namespace OpenQA.Selenium.Appium.Enums
 {
     public enum ClipboardContentType
     {
-        PlainText,
-        Image,
-        Url
+        PlainText
     }
 }

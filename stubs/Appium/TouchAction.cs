@@ -24,7 +24,7 @@ namespace OpenQA.Selenium.Appium.MultiTouch
 
         public TouchAction(IPerformsTouchActions performer)
         {
-            _performer = performer ?? throw new ArgumentNullException(nameof(performer));
+            _performer = performer;
         }
 
         public TouchAction Press(AppiumWebElement element) => At("press", element);
@@ -64,7 +64,6 @@ namespace OpenQA.Selenium.Appium.MultiTouch
 
         private TouchAction At(string name, AppiumWebElement element)
         {
-            ArgumentNullException.ThrowIfNull(element);
             _steps.Add(() =>
             {
                 (int x, int y) = element.Center;

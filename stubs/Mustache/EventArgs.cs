@@ -3,8 +3,7 @@
 namespace Mustache
 {
     /// <summary>
-    /// Raised when a key cannot be resolved. Setting Handled writes Substitute in its place;
-    /// otherwise the key renders empty.
+    /// Raised when a key cannot be resolved; the key renders empty.
     /// </summary>
     public class KeyNotFoundEventArgs : EventArgs
     {
@@ -15,48 +14,21 @@ namespace Mustache
 
         /// <summary>The key as written in the template, e.g. "FlowVar.x".</summary>
         public string Key { get; }
-
-        public object Substitute { get; set; }
-
-        public bool Handled { get; set; }
     }
 
     /// <summary>
-    /// Raised when a key was resolved. Substitute starts as the value found and may be replaced.
+    /// Raised when a key was resolved.
     /// </summary>
     public class KeyFoundEventArgs : EventArgs
     {
-        internal KeyFoundEventArgs(string key, object value)
-        {
-            Key = key;
-            Substitute = value;
-        }
-
-        public string Key { get; }
-
-        public object Substitute { get; set; }
     }
 
     /// <summary>
-    /// Raised with the text about to be written for a key or a registered tag; the handler may
-    /// replace it.
+    /// Declared for callers that subscribe to Generator.TagFormatted; this stand-in never
+    /// raises it.
     /// </summary>
     public class TagFormattedEventArgs : EventArgs
     {
-        internal TagFormattedEventArgs(string key, string value, bool isExtension)
-        {
-            Key = key;
-            Substitute = value;
-            IsExtension = isExtension;
-        }
-
-        /// <summary>The key, or the tag name for a registered tag.</summary>
-        public string Key { get; }
-
-        public string Substitute { get; set; }
-
-        /// <summary>True when the text comes from a registered tag rather than a key.</summary>
-        public bool IsExtension { get; }
     }
 
     /// <summary>
@@ -65,6 +37,5 @@ namespace Mustache
     /// </summary>
     public class ValueRequestEventArgs : EventArgs
     {
-        public object Value { get; set; }
     }
 }

@@ -16,19 +16,11 @@ namespace Mustache
         /// <summary>Registers a tag by name; a later tag with the same name replaces it. isTopLevel is not used.</summary>
         public void RegisterTag(TagDefinition definition, bool isTopLevel)
         {
-            if (definition == null)
-            {
-                throw new ArgumentNullException(nameof(definition));
-            }
             tags[definition.Name] = definition;
         }
 
         public Generator Compile(string format)
         {
-            if (format == null)
-            {
-                throw new ArgumentNullException(nameof(format));
-            }
             var root = new List<Node>();
             var open = new Stack<ContentTagNode>();
             List<Node> Current() => open.Count > 0 ? open.Peek().Children : root;
@@ -56,7 +48,7 @@ namespace Mustache
                 {
                     string name = FirstToken(inner.Substring(1));
                     TagDefinition definition = FindTag(name);
-                    List<TagArgument> arguments = ParseArguments(inner.Substring(1 + name.Length), name);
+                    List<string> arguments = ParseArguments(inner.Substring(1 + name.Length), name);
                     List<TagParameter> parameters = definition.GetBoundParameters();
                     if (arguments.Count > parameters.Count)
                     {
@@ -110,27 +102,16 @@ namespace Mustache
             return definition;
         }
 
-        /// <summary>Splits the text after a tag name into keys and quoted literals.</summary>
-        private static List<TagArgument> ParseArguments(string text, string tagName)
+        /// <summary>Splits the text after a tag name into keys.</summary>
+        private static List<string> ParseArguments(string text, string tagName)
         {
-            var arguments = new List<TagArgument>();
+            var arguments = new List<string>();
             int i = 0;
             while (i < text.Length)
             {
                 if (char.IsWhiteSpace(text[i]))
                 {
                     i++;
-                    continue;
-                }
-                if (text[i] == '\'' || text[i] == '"')
-                {
-                    int close = text.IndexOf(text[i], i + 1);
-                    if (close < 0)
-                    {
-                        throw new FormatException($"Unterminated string in the arguments of tag '{tagName}'.");
-                    }
-                    arguments.Add(new TagArgument(text.Substring(i + 1, close - i - 1), true));
-                    i = close + 1;
                     continue;
                 }
                 int stop = i;
@@ -143,7 +124,7 @@ namespace Mustache
                 {
                     throw new FormatException($"'{key}' is not a valid key in the arguments of tag '{tagName}'.");
                 }
-                arguments.Add(new TagArgument(key, false));
+                arguments.Add(key);
                 i = stop;
             }
             return arguments;
@@ -179,12 +160,10 @@ namespace Mustache
 
     internal sealed record KeyNode(string Key) : Node;
 
-    internal sealed record TagArgument(string Text, bool IsLiteral);
-
-    internal record InlineTagNode(TagDefinition Definition, List<TagParameter> Parameters, List<TagArgument> Arguments) : Node;
+    internal record InlineTagNode(TagDefinition Definition, List<TagParameter> Parameters, List<string> Arguments) : Node;
 
     /// <summary>A content tag and the nodes between it and its closing tag.</summary>
-    internal sealed record ContentTagNode(ContentTagDefinition Tag, List<TagParameter> Parameters, List<TagArgument> Arguments)
+    internal sealed record ContentTagNode(ContentTagDefinition Tag, List<TagParameter> Parameters, List<string> Arguments)
         : InlineTagNode(Tag, Parameters, Arguments)
     {
         public List<Node> Children { get; } = new List<Node>();

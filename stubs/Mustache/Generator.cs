@@ -21,7 +21,12 @@ namespace Mustache
 
         public event EventHandler<KeyFoundEventArgs> KeyFound;
 
-        public event EventHandler<TagFormattedEventArgs> TagFormatted;
+        /// <summary>Accepted for callers that subscribe to it; this stand-in never raises it.</summary>
+        public event EventHandler<TagFormattedEventArgs> TagFormatted
+        {
+            add { }
+            remove { }
+        }
 
         /// <summary>Accepted for callers that subscribe to it; this stand-in never raises it.</summary>
         public event EventHandler<ValueRequestEventArgs> ValueRequested
@@ -49,7 +54,7 @@ namespace Mustache
                     case KeyNode key:
                         if (Resolve(key.Key, scope, out object value))
                         {
-                            writer.Write(Formatted(key.Key, Scope.Format(value), false));
+                            writer.Write(Scope.Format(value));
                         }
                         break;
                     case ContentTagNode content:
@@ -59,7 +64,7 @@ namespace Mustache
                         var buffer = new StringWriter();
                         var tag = (InlineTagDefinition)inline.Definition;
                         tag.GetText(buffer, Bind(inline, scope), scope);
-                        writer.Write(Formatted(tag.Name, buffer.ToString(), true));
+                        writer.Write(buffer.ToString());
                         break;
                 }
             }
@@ -75,7 +80,7 @@ namespace Mustache
                 Render(node.Children, inner, context.KeyScope ?? scope);
                 if (context.WriterNeedsConsidated)
                 {
-                    writer.Write(Formatted(tag.Name, tag.ConsolidateWriter(inner, arguments), true));
+                    writer.Write(tag.ConsolidateWriter(inner, arguments));
                 }
                 else if (!ReferenceEquals(inner, writer))
                 {
@@ -85,8 +90,8 @@ namespace Mustache
         }
 
         /// <summary>
-        /// Binds the arguments to the parameters by position: keys are resolved, literals are
-        /// passed as strings, missing arguments are null.
+        /// Binds the argument keys to the parameters by position; missing or unresolved
+        /// arguments are null.
         /// </summary>
         private Dictionary<string, object> Bind(InlineTagNode node, Scope scope)
         {
@@ -94,17 +99,9 @@ namespace Mustache
             for (int i = 0; i < node.Parameters.Count; i++)
             {
                 object value = null;
-                if (i < node.Arguments.Count)
+                if (i < node.Arguments.Count && Resolve(node.Arguments[i], scope, out object found))
                 {
-                    TagArgument argument = node.Arguments[i];
-                    if (argument.IsLiteral)
-                    {
-                        value = argument.Text;
-                    }
-                    else if (Resolve(argument.Text, scope, out object found))
-                    {
-                        value = ToArgument(found);
-                    }
+                    value = ToArgument(found);
                 }
                 arguments[node.Parameters[i].Name] = value;
             }
@@ -130,28 +127,17 @@ namespace Mustache
 
         /// <summary>
         /// Looks a key up and raises KeyFound or KeyNotFound. Returns false when the key is
-        /// missing and no handler supplied a substitute.
+        /// missing.
         /// </summary>
         private bool Resolve(string key, Scope scope, out object value)
         {
             if (scope.TryFind(key, out value))
             {
-                var found = new KeyFoundEventArgs(key, value);
-                KeyFound?.Invoke(this, found);
-                value = found.Substitute;
+                KeyFound?.Invoke(this, new KeyFoundEventArgs());
                 return true;
             }
-            var missing = new KeyNotFoundEventArgs(key);
-            KeyNotFound?.Invoke(this, missing);
-            value = missing.Handled ? missing.Substitute : null;
-            return missing.Handled;
-        }
-
-        private string Formatted(string key, string text, bool isExtension)
-        {
-            var formatted = new TagFormattedEventArgs(key, text, isExtension);
-            TagFormatted?.Invoke(this, formatted);
-            return formatted.Substitute ?? string.Empty;
+            KeyNotFound?.Invoke(this, new KeyNotFoundEventArgs(key));
+            return false;
         }
     }
 }

@@ -10,10 +10,6 @@ namespace Mustache
         // Tags derive from InlineTagDefinition or ContentTagDefinition, never from this directly.
         private protected TagDefinition(string name)
         {
-            if (!FormatCompiler.IsName(name))
-            {
-                throw new ArgumentException("Invalid tag name: '" + name + "'.", nameof(name));
-            }
             Name = name;
         }
 
@@ -83,10 +79,6 @@ namespace Mustache
     {
         public TagParameter(string name)
         {
-            if (string.IsNullOrWhiteSpace(name))
-            {
-                throw new ArgumentException("A tag parameter needs a name.", nameof(name));
-            }
             Name = name;
         }
 

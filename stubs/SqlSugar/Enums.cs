@@ -2,21 +2,17 @@
 namespace SqlSugar
 {
     /// <summary>
-    /// Database kinds. Only MySql and Sqlite can connect; the others throw NotSupportedException.
+    /// Database kinds, numbered as in SqlSugar.
     /// </summary>
     public enum DbType
     {
-        MySql,
-        SqlServer,
-        Sqlite,
-        Oracle,
-        PostgreSQL
+        MySql = 0,
+        Sqlite = 2
     }
 
     public enum InitKeyType
     {
-        Attribute,
-        SystemTable
+        Attribute
     }
 
     public enum WhereType
@@ -35,10 +31,6 @@ namespace SqlSugar
         LessThanOrEqual,
         In,
         NotIn,
-        LikeLeft,
-        LikeRight,
-        NoEqual,
-        IsNullOrEmpty,
-        IsNot
+        NoEqual
     }
 }

@@ -8,7 +8,7 @@ namespace SqlSugar
 
         public SimpleClient(SqlSugarScope db)
         {
-            _db = db ?? throw new ArgumentNullException(nameof(db));
+            _db = db;
         }
 
         private string Table => EntityInfo.Quote(_info.TableName);

@@ -15,7 +15,7 @@ namespace SqlSugar
 
         public SqlSugarScope(ConnectionConfig config)
         {
-            _config = config ?? throw new ArgumentNullException(nameof(config));
+            _config = config;
         }
 
         public AopProvider Aop { get; } = new AopProvider();

@@ -200,13 +200,10 @@ namespace SqlSugar
                 case ConditionalType.LessThan: return field + " < " + AddParameter(value);
                 case ConditionalType.LessThanOrEqual: return field + " <= " + AddParameter(value);
                 case ConditionalType.Like: return field + " LIKE " + AddParameter("%" + value + "%");
-                case ConditionalType.LikeLeft: return field + " LIKE " + AddParameter(value + "%");
-                case ConditionalType.LikeRight: return field + " LIKE " + AddParameter("%" + value);
                 case ConditionalType.In:
                 case ConditionalType.NotIn:
                     var list = string.Join(", ", value.Split(',').Select(v => AddParameter(v)));
                     return field + (model.ConditionalType == ConditionalType.In ? " IN (" : " NOT IN (") + list + ")";
-                case ConditionalType.IsNullOrEmpty: return "(" + field + " IS NULL OR " + field + " = '')";
                 default: throw new NotSupportedException($"ConditionalType {model.ConditionalType} is not supported.");
             }
         }

@@ -35,7 +35,7 @@ namespace Program.Tests.BuildApp
         }
 
         [Fact]
-        public void Builds_the_test_component_into_its_zip()
+        public void BuildsTheTestComponentIntoItsZip()
         {
             var output = Run("-n", "test", "-z", _dist);
 

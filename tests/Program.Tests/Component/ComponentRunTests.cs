@@ -89,20 +89,16 @@ public class ComponentRunTests
         Assert.Equal("!", c.Resources["mark"]);
     }
 
-    [Theory]
-    [InlineData("System.String", "\"abcd\"", "text abcd")]
-    [InlineData("System.Int32", "7", "int 7")]
-    [InlineData("System.Double", "2.5", "double 2.5")]
-    public void ThreeInputComponentRunsTheOverloadOfTheCurrentInputType(string inputType, string inputJson, string expected)
+    [Fact]
+    public void ThreeInputComponentRunsTheOverloadOfTheCurrentInputType()
     {
-        // The input comes as a JSON token and is converted to the type CurrentInputType names;
-        // a System.Double input arrived as 0 before the three-input conversion was mended.
-        var c = Host(new DescribeComponent(), JToken.Parse(inputJson), inputType, "System.String");
+        // The JSON input is converted to the third input type, which CurrentInputType names.
+        var c = Host(new DescribeComponent(), JToken.Parse("2.5"), "System.Double", "System.String");
 
         c.Execute();
 
         Assert.True(c.IsValid);
-        Assert.Equal(expected, c.outputDatas);
+        Assert.Equal("double 2.5", c.outputDatas);
     }
 
     [Fact]

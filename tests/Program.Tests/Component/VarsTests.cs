@@ -82,7 +82,6 @@ public class VarsTests : IDisposable
         Assert.Equal(3, manager.GetVarValue("x", sub));
         Assert.Equal(4, manager.GetVarValue("price", new IdConfig()));
         Assert.Equal(100, manager.GetVarValue("price", sub));
-        // The sub-flow branch compared the name with Id before it was mended.
         Assert.Equal("System.Int32", manager.GetVarTypeByName("x", sub));
         Assert.Equal("x", manager.GetVarName("cx", sub));
     }

@@ -50,7 +50,7 @@ namespace Program.Tests.Components
         }
 
         [Fact]
-        public void StringToQrcoder_writes_the_jpeg_it_returns()
+        public void StringToQrcoderWritesTheJpegItReturns()
         {
             var file = Path.Combine(_temp, "qr.jpg");
             var config = new JObject { ["content"] = new JObject { ["value"] = "from config" }, ["filePath"] = new JObject { ["value"] = file } }.ToString();
@@ -76,7 +76,7 @@ namespace Program.Tests.Components
         [InlineData(3, 12.5)]
         [InlineData(4, 2.0)]
         [InlineData(5, 0.0)]
-        public void Test_component_computes_with_a_flow_variable(int type, double expected)
+        public void TestComponentComputesWithAFlowVariable(int type, double expected)
         {
             var component = Host<test.Component>("004_test", $"{{\"numA\":{{\"value\":\"{{{{a}}}}\"}},\"numB\":{{\"type\":\"#\",\"value\":\"1 + 1.5\"}},\"type\":{type}}}", null);
             component.Vars.LoadVars(new List<ElviTor.Component.VarConfig> { new ElviTor.Component.VarConfig { Name = "a", vType = "System.String", Value = "5", AccessType = "PRIVATE" } });

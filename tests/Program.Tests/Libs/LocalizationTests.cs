@@ -71,7 +71,7 @@ public class LocalizationTests : IDisposable
     }
 
     [Fact]
-    public void Localizers_read_strings_from_json_files()
+    public void LocalizersReadStringsFromJsonFiles()
     {
         var provider = Build(ResourcesType.TypeBased,
             ("LibsTexts.zh.json", "{\"Title\":\"标题\",\"Greet\":\"你好, {0}\"}"),
@@ -88,7 +88,7 @@ public class LocalizationTests : IDisposable
     }
 
     [Fact]
-    public void CultureBased_files_win_by_culture_then_fall_back_to_the_parent_and_log_each_search()
+    public void CultureBasedFilesWinByCultureThenFallBackToTheParentAndLogEachSearch()
     {
         var provider = Build(ResourcesType.CultureBased,
             ("zh-CN.json", "{\"Title\":\"简体\"}"),

@@ -33,7 +33,7 @@ public class MySqlDataBaseTests : IDisposable
     }
 
     [Fact]
-    public void DbContext_writes_and_pages_rows_on_MySql()
+    public void DbContextWritesAndPagesRowsOnMySql()
     {
         var db = new DbContext<LibsDbItem>();
         Assert.True(db.Insert(new LibsDbItem { name = "apple", key = "k1", score = 5, category = "fruit" }));

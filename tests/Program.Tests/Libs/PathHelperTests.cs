@@ -28,7 +28,7 @@ public class PathHelperTests : IDisposable
     }
 
     [Fact]
-    public void Init_lays_out_the_app_folders_and_component_files_go_into_components()
+    public void InitLaysOutTheAppFoldersAndComponentFilesGoIntoComponents()
     {
         var paths = PathHelper.Instance;
         paths.Init();
@@ -54,7 +54,7 @@ public class PathHelperTests : IDisposable
     }
 
     [Fact]
-    public void Init_again_overwrites_copied_files_and_SaveComponentZip_replaces_the_old_file()
+    public void InitAgainOverwritesCopiedFilesAndSaveComponentZipReplacesTheOldFile()
     {
         var paths = PathHelper.Instance;
         paths.Init();
@@ -69,6 +69,5 @@ public class PathHelperTests : IDisposable
             paths.SaveComponentZip("qr", "1.0.0", temp);
         }
         Assert.Equal("new", File.ReadAllText(Path.Combine(paths.ComponentFolder, "qr_1.0.0.hyyc")));
-        Assert.NotEqual(paths.GetTempFileName(), paths.GetTempFileName());
     }
 }

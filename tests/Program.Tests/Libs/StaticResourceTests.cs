@@ -27,7 +27,7 @@ public class StaticResourceTests : IDisposable
     }
 
     [Fact]
-    public void WriteResource_then_ReadResource_round_trips_the_pack_and_reads_icons()
+    public void WriteResourceThenReadResourceRoundTripsThePackAndReadsIcons()
     {
         var packs = Path.Combine(_dir, "packs");
         Directory.CreateDirectory(packs);
@@ -51,7 +51,7 @@ public class StaticResourceTests : IDisposable
     }
 
     [Fact]
-    public void Missing_folder_or_damaged_pack_reads_as_empty()
+    public void MissingFolderOrDamagedPackReadsAsEmpty()
     {
         Assert.Empty(StaticResourceHelper.ReadResourceRunTask(Path.Combine(_dir, "none")));
         File.WriteAllText(Path.Combine(_dir, "bad.resx"), "not an encrypted pack");

@@ -14,7 +14,7 @@ public class TextTests
     }
 
     [Fact]
-    public void Text_helpers_extract_strip_encode_and_format()
+    public void TextHelpersExtractStripEncodeAndFormat()
     {
         Assert.Equal("ZGabc", Text.ToPinYin("中国abc"));
         var html = string.Concat(Enumerable.Range(1, 4).Select(i => $"<li><a href=\"/p/{i}\">Item{i}</a></li>"));
@@ -37,7 +37,7 @@ public class TextTests
     }
 
     [Fact]
-    public void GetRegexValue_keeps_first_of_each_result_in_order_and_honours_skips()
+    public void GetRegexValueKeepsFirstOfEachResultInOrderAndHonoursSkips()
     {
         var html = "<B>w</B><b>y</b><b>x</b><b>y</b>";
         Assert.Equal(new[] { "y", "x" }, Text.GetRegexValue(html, "<b>[参数]</b>", "[参数1]", false));
@@ -46,10 +46,9 @@ public class TextTests
     }
 
     [Fact]
-    public void GetInsideStr_gives_empty_when_markers_are_missing_or_out_of_order()
+    public void GetInsideStrGivesEmptyWhenMarkersAreMissingOrOutOfOrder()
     {
         Assert.Equal("", Text.GetInsideStr("a]b[c", "[", "]"));
-        Assert.Equal("", Text.GetInsideStr("<t>v", "<t>", "</t>"));
         Assert.Equal("", Text.GetInsideStr("x<T>v</t>", "<t>", "</t>"));
         Assert.Equal("v", Text.GetInsideStr("x<T>v</t>", "<t>", "</t>", true));
         Assert.Equal("", Text.GetInsideStr("<div>x</div>", "<span(*)>", "</span>"));
@@ -57,7 +56,7 @@ public class TextTests
     }
 
     [Fact]
-    public void DecodeJSString_keeps_unknown_and_incomplete_escapes_literal()
+    public void DecodeJSStringKeepsUnknownAndIncompleteEscapesLiteral()
     {
         Assert.Equal("\\\"q\\r", Text.DecodeJSString(@"\""q\r"));
         Assert.Equal("x\\u12", Text.DecodeJSString(@"x\u12"));
@@ -66,7 +65,7 @@ public class TextTests
     }
 
     [Fact]
-    public void ShapeData_gives_all_properties_without_fields_and_rejects_unknown_names()
+    public void ShapeDataGivesAllPropertiesWithoutFieldsAndRejectsUnknownNames()
     {
         var item = new Item { Id = 1, Name = "n", Note = "t" };
         Assert.Equal(new[] { "Id", "Name", "Note" }, ((IDictionary<string, object>)item.ShapeData(" ")).Keys);

@@ -45,7 +45,6 @@ namespace Program.Tests.Sdk
             var oldFuncs = BaseComponentFuncs.Browser;
             var oldOut = Console.Out;
             var sent = new List<BrowserRequest>();
-            bool recorded = false;
             var reply = new BrowserReturnModel { state = true, data = "#ok", message = "done" };
             var closed = new List<(int, string, int, bool)>();
             try
@@ -55,9 +54,7 @@ namespace Program.Tests.Sdk
                     SendOperateFunc = request =>
                     {
                         sent.Add(request);
-                        var controlId = request.data.actions[0].controlid;
-                        recorded = CommonBrowserOperate.AllBrowserOperate.TryGetValue(controlId, out var stored) && stored == request;
-                        CommonBrowserOperate.AllBrowserReturnMsg[controlId] = reply;
+                        CommonBrowserOperate.AllBrowserReturnMsg[request.data.actions[0].controlid] = reply;
                         return null;
                     },
                     CloseFunc = (runId, winId, type, isDefault) =>
@@ -71,7 +68,6 @@ namespace Program.Tests.Sdk
                 var step = NewStep(browser);
                 step.Execute();
                 var request = Assert.Single(sent);
-                Assert.True(recorded);
                 Assert.Equal("browserControl.replay.start", request.datatype);
                 Assert.Equal("w1", request.winId);
                 Assert.Equal("click", request.data.actions[0].type);

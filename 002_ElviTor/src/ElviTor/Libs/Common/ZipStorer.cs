@@ -18,10 +18,12 @@ namespace ElviTor.Libs.Common
             _archive = archive;
         }
 
+        /// <summary>
+        /// Opens the file for reading; access is accepted for callers and not used.
+        /// </summary>
         public static ZipStorer Open(string filename, FileAccess access)
         {
-            var mode = access == FileAccess.Read ? ZipArchiveMode.Read : ZipArchiveMode.Update;
-            return new ZipStorer(ZipFile.Open(filename, mode));
+            return new ZipStorer(ZipFile.OpenRead(filename));
         }
 
         /// <summary>
@@ -29,7 +31,7 @@ namespace ElviTor.Libs.Common
         /// </summary>
         public List<ZipFileEntry> ReadCentralDir()
         {
-            return _archive.Entries.Select(e => new ZipFileEntry { FilenameInZip = e.FullName.Replace('\\', '/'), FileSize = e.Length, Entry = e }).ToList();
+            return _archive.Entries.Select(e => new ZipFileEntry { FilenameInZip = e.FullName.Replace('\\', '/'), Entry = e }).ToList();
         }
 
         public bool ExtractFile(ZipFileEntry entry, out byte[] bytes)
@@ -56,8 +58,6 @@ namespace ElviTor.Libs.Common
         public class ZipFileEntry
         {
             public string FilenameInZip { get; set; }
-
-            public long FileSize { get; set; }
 
             internal ZipArchiveEntry Entry { get; set; }
         }
