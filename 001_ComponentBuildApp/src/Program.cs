@@ -158,9 +158,8 @@ internal class Program
         if (!File.Exists(ComponentPackagePath))
         {
             Console.WriteLine("Error: Component " + o.ComponentName + " not exist.");
-            // Returning here leaves the project paths empty, so the later build and zip steps run
-            // against empty paths.
-            return;
+            // Nothing is built for a component that does not exist.
+            Environment.Exit(1);
         }
         var package = JsonConvert.DeserializeObject(File.ReadAllText(ComponentPackagePath, Encoding.UTF8));
         // Each placeholder such as {{version}} is replaced from package.json; a field missing from
@@ -205,7 +204,7 @@ internal class Program
         process.StartInfo = new ProcessStartInfo
         {
             FileName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "sdk", RuntimeInformation.IsOSPlatform(OSPlatform.Windows) ? "dotnet.exe" : "dotnet"),
-            Arguments = $"build -c {o.Configuration} {(o.isEditor == "true" ? "-r " + targetOS : "")} \"{ComponentProjectFile}\"  -p:NoWarn=NU1605 --nowarn:MSB3277,MSB3202,NU1503,CS1591,CS0168",
+            Arguments = $"build -c {o.Configuration} -r {targetOS} {(o.isEditor == "true" ? "" : "-p:AppendRuntimeIdentifierToOutputPath=false")} \"{ComponentProjectFile}\"  -p:NoWarn=NU1605 --nowarn:MSB3277,MSB3202,NU1503,CS1591,CS0168",
             UseShellExecute = false,
             RedirectStandardOutput = true,
             RedirectStandardError = true,

@@ -3,31 +3,33 @@ using ElviTor.Libs;
 using Jint;
 using Jint.Native;
 using Jint.Native.Json;
-using Mustache;
 using Newtonsoft.Json;
 
 namespace ElviTor.Component
 {
     /// <summary>
     /// Renders {{...}} templates and evaluates JavaScript expressions against the variables a step
-    /// sees: the set that VarsManager.BeforeSetCurrentVars builds for it.
+    /// sees: the set that VarsManager.BeforeSetCurrentVars builds for it. A manager whose
+    /// ToCompileTextFunc or ToCompileConditionFunc is set does the work itself.
     /// </summary>
     public static class ScriptCompileEngineExt
     {
-        private static readonly FormatCompiler compiler = new FormatCompiler() { AreExtensionTagsAllowed = true };
-
         /// <summary>
         /// isForceFlowVars: the variables of the calling flow rather than the sub-flow's own.
         /// condition_level is passed on by nested conditions and not used here.
         /// </summary>
         public static string ToCompileText(this string text, BaseComponentRunManager baseManager, IdConfig identify, bool isForceFlowVars = true, int condition_level = 0)
         {
+            if (baseManager.ToCompileTextFunc != null)
+            {
+                return baseManager.ToCompileTextFunc(text, baseManager, identify, isForceFlowVars, condition_level);
+            }
             if (!(text.Contains("{{") && text.Contains("}}")))
             {
                 return text;
             }
             var vars = baseManager.Vars.BeforeSetCurrentVars(baseManager, identify, isForceFlowVars);
-            return compiler.Compile(text).Render(vars);
+            return Common.MustacheExt.compiler.Compile(text).Render(vars);
         }
 
         /// <summary>
@@ -36,6 +38,10 @@ namespace ElviTor.Component
         /// </summary>
         public static JsValue ToExecuteCondition(this string condition, BaseComponentRunManager baseManager, IdConfig identify, bool isForceFlowVars = true, int condition_level = 0)
         {
+            if (baseManager.ToCompileConditionFunc != null)
+            {
+                return baseManager.ToCompileConditionFunc(condition, baseManager, identify, isForceFlowVars, condition_level);
+            }
             var engine = new Engine();
             var parser = new JsonParser(engine);
             foreach (var item in baseManager.Vars.BeforeSetCurrentVars(baseManager, identify, isForceFlowVars))

@@ -190,9 +190,7 @@ public class Vars
 
 
         var bytes = System.Text.Encoding.UTF8.GetBytes(json);
-        // The write is started without being awaited, so the file may not be complete when this
-        // method returns and write errors are not reported to the caller.
-        File.WriteAllBytesAsync(path, bytes);
+        File.WriteAllBytes(path, bytes);
     }
 
     /// <summary>
@@ -220,11 +218,11 @@ public class Vars
         }
 
 
-        // Only the first entry of the file is converted and returned; name and complex_id do not
-        // affect the import, and a file with no entries returns null.
+        // The entry under name, or the first one for "*", is converted and returned; complex_id
+        // does not affect the import, and a file without that entry returns null.
         foreach (var k in var.vars)
         {
-            return CreateVarDefaultValue(k.Value.vType, k.Value.Value);
+            if (name == "*" || k.Key == name) return CreateVarDefaultValue(k.Value.vType, k.Value.Value);
         }
 
         return null;
@@ -490,8 +488,7 @@ public class Vars
                 }
             }
 
-            // This throws if an environment variable with this name already exists.
-            e.Add("ElviTorRoot",Directory.GetCurrentDirectory());
+            e.TryAdd("ElviTorRoot",Directory.GetCurrentDirectory());
 
             return e;
         }
@@ -517,7 +514,7 @@ public class Vars
                 string condition = arg.Value.Value.ToString();
 
                 arg.Value.Value = ScriptCompileEngineExt.ToExecuteCondition(condition, baseManager, identify)
-                    .AsString();
+                    .ToString();
             }
             else if (arg.Value.Type == "T")
             {

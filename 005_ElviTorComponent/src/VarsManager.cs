@@ -403,9 +403,7 @@ namespace ElviTor.Component
                 varPersistenceConfig.vars.Add(item.Key, varConfig);
             }
             var jsonBytes = System.Text.Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(varPersistenceConfig));
-            // The write is started but not awaited, so the file may not be complete when this
-            // method returns.
-            File.WriteAllBytesAsync(path, jsonBytes);
+            File.WriteAllBytes(path, jsonBytes);
         }
         /// <summary>
         /// 导入变量为JSON
@@ -427,11 +425,11 @@ namespace ElviTor.Component
             {
                 throw new Exception($"Import var {path} error");
             }
-            // Only the first stored variable is converted and returned; name and complex_id are
-            // not used here.
+            // The variable under name, or the first stored one for "*", is converted and returned;
+            // complex_id is not used here.
             foreach (var item in varPersistenceConfig.vars)
             {
-                return CreateVarDefaultValue(item.Value.vType, item.Value.Value);
+                if (name == "*" || item.Key == name) return CreateVarDefaultValue(item.Value.vType, item.Value.Value);
             }
             return null;
         }

@@ -15,7 +15,7 @@ namespace ElviTor.Component.Common
         /// <summary>
         /// One shared compiler. Extension tags must be allowed for it to accept custom tags.
         /// </summary>
-        readonly static FormatCompiler compiler = new FormatCompiler() { AreExtensionTagsAllowed = true };
+        internal readonly static FormatCompiler compiler = new FormatCompiler() { AreExtensionTagsAllowed = true };
 
         /// <summary>
         /// Matches {{...}} tags that do not begin with a reserved prefix (FLOW, FlowVar, STATIC,
@@ -23,7 +23,7 @@ namespace ElviTor.Component.Common
         /// below.
         /// </summary>
         private static readonly Regex NotKeywordRegex = new Regex(
-         @"\{\{(?!i\}\}|#UI|Objects|item\}\}|FLOW|FlowVar|CurrentComplexVar|STATIC|ARG|ENV|global|Exception\}\}|ExceptionType\}\}|#first|/first|#join)(?<field>[^\}]+?)\}\}");
+         @"\{\{(?!i\}\}|#ui|Objects|item\}\}|FLOW|FlowVar|CurrentComplexVar|STATIC|ARG|ENV|global|Exception\}\}|ExceptionType\}\}|#first|/first|#join)(?<field>[^\}]+?)\}\}");
 
 
         /// <summary>

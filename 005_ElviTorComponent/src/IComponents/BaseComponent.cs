@@ -332,6 +332,7 @@ namespace ElviTor.Component.IComponents
             }
             try
             {
+                Init();
                 Run();
 
                 // Run completing is not treated as success; IsValid is expected to be set during

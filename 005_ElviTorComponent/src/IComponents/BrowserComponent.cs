@@ -248,9 +248,9 @@ namespace ElviTor.Component.IComponents
                     BrowserApiOperate.Send(request);
 
                     this.BrowserReturnModel = this.WaitBrowserResultMessage(guid, request.datatype);
-                    // A missing reply or a false state throws, so normal flow below only sees
-                    // replies with a true state.
-                    if (this.BrowserReturnModel == null || !this.BrowserReturnModel.state)
+                    // A missing reply or a false state throws, except the reply that another
+                    // task is running, which stops that task and sends the request again below.
+                    if (this.BrowserReturnModel == null || !this.BrowserReturnModel.state && this.BrowserReturnModel.message != "replay.start 失败: 已有一个进行中的任务")
                     {
                         throw new Exception(this.BrowserReturnModel == null ? $@"Timeout no response data." : $@"BrowserException:" + this.BrowserReturnModel.message);
                     }
@@ -269,7 +269,7 @@ namespace ElviTor.Component.IComponents
                             datatype = "browserControl.replay.stop"
                         };
                         // The stop-and-retry runs at most once: resetStop goes 0 to 1, a second
-                        // hit resets it to 0, and the loop ends.
+                        // hit resets it to 0, and the loop ends; so does any other reply.
                         if (resetStop >= 1)
                         {
                             resetStop = 0;
@@ -278,6 +278,10 @@ namespace ElviTor.Component.IComponents
                         BrowserApiOperate.Send(stopRequest);
                         resetStop++;
                         this.BrowserReturnModel = this.WaitBrowserResultMessage(guid, request.datatype);
+                    }
+                    else
+                    {
+                        resetStop = 0;
                     }
 
                 }
@@ -356,6 +360,7 @@ namespace ElviTor.Component.IComponents
         /// </summary>
         public override void Run()
         {
+            inputDatasWithType = GetObjectAsType<TSource>(inputDatas);
             try
             {
                 Browser requestBrowser = this.GetObject<Browser>();

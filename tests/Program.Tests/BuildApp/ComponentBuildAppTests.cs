@@ -17,15 +17,23 @@ namespace Program.Tests.BuildApp
             Directory.Delete(_dist, true);
         }
 
-        private static string Run(params string[] args)
+        private static string Configuration
         {
 #if DEBUG
-            var configuration = "Debug";
+            get => "Debug";
 #else
-            var configuration = "Release";
+            get => "Release";
 #endif
-            var folder = Path.Combine(ComponentsTests.Root, "001_ComponentBuildApp", "src", "bin", configuration, "net10.0");
-            var start = new ProcessStartInfo(Path.Combine(folder, "ComponentBuildApp")) { RedirectStandardOutput = true, RedirectStandardError = true, WorkingDirectory = folder };
+        }
+
+        private static string Run(params string[] args)
+        {
+            return RunProgram(Path.Combine(ComponentsTests.Root, "001_ComponentBuildApp", "src", "bin", Configuration, "net10.0"), "ComponentBuildApp", args);
+        }
+
+        private static string RunProgram(string folder, string program, params string[] args)
+        {
+            var start = new ProcessStartInfo(Path.Combine(folder, program)) { RedirectStandardOutput = true, RedirectStandardError = true, WorkingDirectory = folder };
             foreach (var arg in args) start.ArgumentList.Add(arg);
             using var process = Process.Start(start)!;
             var error = process.StandardError.ReadToEndAsync();
@@ -39,8 +47,7 @@ namespace Program.Tests.BuildApp
         {
             var output = Run("-n", "test", "-z", _dist);
 
-            var zip = Path.Combine(_dist, "test_1.0.0.zip");
-            using (var archive = ZipFile.OpenRead(zip))
+            using (var archive = ZipFile.OpenRead(Path.Combine(_dist, "test_1.0.0.zip")))
             {
                 var names = archive.Entries.Select(e => e.FullName).ToList();
                 Assert.Subset(names.ToHashSet(), new HashSet<string> { "test.dll", "test.pdb", "package.json", "deps/HyyArithmetic.dll", "Resources/zh.json" });
@@ -48,12 +55,19 @@ namespace Program.Tests.BuildApp
             Assert.Matches("SHA256:[0-9A-F]{64}", output);
             Assert.Contains("OutPath: " + Path.Combine(_dist, "test_1.0.0.hyyc"), output);
 
-            File.Delete(zip);
-            output = Run("-n", "test", "-z", _dist, "-i", "false");
-            Assert.Contains("OutPath: " + zip, output);
-            Assert.True(File.Exists(zip));
+            output = Run("-n", "nothing", "-z", _dist);
+            Assert.EndsWith("Error: Component nothing not exist.", output.Trim());
+        }
 
-            Assert.Contains("Error: Component nothing not exist.", Run("-n", "nothing", "-z", _dist));
+        [Fact]
+        public void NonEditorZipOfStringToQrcoderRunsInTheHost()
+        {
+            var zip = Path.Combine(_dist, "StringToQrcoder_1.0.0.zip");
+            Assert.Contains("OutPath: " + zip, Run("-n", "StringToQrcoder", "-z", _dist, "-i", "false"));
+
+            var host = Path.Combine(ComponentsTests.Root, "examples", "ComponentHost");
+            var output = RunProgram(Path.Combine(host, "bin", Configuration, "net10.0"), "ComponentHost", zip, Path.Combine(host, "StringToQrcoder.config.json"), "hello");
+            Assert.Contains("Output: \"data:image/jpeg;base64,", output);
         }
     }
 }

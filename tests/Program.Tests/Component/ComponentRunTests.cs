@@ -19,6 +19,9 @@ public class GreetComponent : BaseComponent<string, string, GreetConfig>
     public bool Refuse { get; set; }
     public bool Break { get; set; }
     public int Runs { get; private set; }
+    private string greeting = "";
+
+    protected override void ComponentInit(GreetConfig config) => greeting = config.Greeting;
 
     protected override void CheckRunValidator()
     {
@@ -29,7 +32,7 @@ public class GreetComponent : BaseComponent<string, string, GreetConfig>
     protected override void ComponentRun(string source, out string result)
     {
         Runs++;
-        var text = $"{ComponentConfig.Greeting} {source}{Resources["mark"]}";
+        var text = $"{greeting} {source}{Resources["mark"]}";
         result = string.Join(" ", Enumerable.Repeat(text, ComponentConfig.Times));
     }
 }

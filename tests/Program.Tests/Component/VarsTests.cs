@@ -55,6 +55,20 @@ public class VarsTests : IDisposable
     }
 
     [Fact]
+    public void ConfigValuesRenderRegisteredTagsUnlessTheHostCompilesThem()
+    {
+        MustacheExt.initRegisterTags();
+        var main = new IdConfig();
+        Assert.Equal("[a, b]", new InputType("[{{#join tags}}]").ToGetString(manager, main));
+        Assert.Equal("[a, b]", new InputType("[{{#join tags}}]").ToGetObject(manager, main));
+
+        manager.ToCompileTextFunc = (text, _, _, _, _) => "host " + text;
+        manager.ToCompileConditionFunc = (condition, _, _, _, _) => "host " + condition;
+        Assert.Equal("host {{price}}", new InputType("{{price}}").ToGetString(manager, main));
+        Assert.Equal("host price * 2", new InputType("price * 2") { type = "#" }.ToGetObject(manager, main));
+    }
+
+    [Fact]
     public void SubFlowSeesItsVariablesArgumentsAndStaticOnes()
     {
         var sub = new IdConfig { ComplexWebFlowId = 12 };
@@ -104,10 +118,10 @@ public class VarsTests : IDisposable
     {
         var path = Path.Combine(folder, "sub", "tags.json");
 
+        manager.Vars.ToExportVar(path, "*");
+        Assert.Equal("Oslo", manager.Vars.ToImportVar(path, "city"));
+        Assert.Equal(4, manager.Vars.ToImportVar(path, "price"));
         manager.Vars.ToExportVar(path, "tags");
-        // ToExportVar starts the write without awaiting it.
-        Assert.True(SpinWait.SpinUntil(() => IsCompleteJson(path), TimeSpan.FromSeconds(5)));
-
         Assert.Equal(new List<string> { "a", "b" }, manager.Vars.ToImportVar(path));
         Assert.Throws<Exception>(() => manager.Vars.ToImportVar(Path.Combine(folder, "none.json")));
     }
@@ -140,14 +154,14 @@ public class VarsTests : IDisposable
         Assert.Equal(5, Convert.ToInt32(clone.GetVarValue("n")));
 
         var path = Path.Combine(folder, "n.json");
-        vars.ToExportVar(path, "n");
-        Assert.True(SpinWait.SpinUntil(() => IsCompleteJson(path), TimeSpan.FromSeconds(5)));
+        vars.ToExportVar(path, "*");
         Assert.Equal(5, vars.ToImportVar(path));
+        Assert.Equal("hi", vars.ToImportVar(path, "s"));
 
-        vars.ARG["a"] = new ArgValueConfig { Type = "#", Value = "'p' + price" };
+        vars.ARG["a"] = new ArgValueConfig { Type = "#", Value = "price * 2" };
         vars.ARG["b"] = new ArgValueConfig { Type = "T", Value = "{{STATIC.city}}-{{price}}" };
         var args = vars.ToCompileConditionArgs(manager, new IdConfig());
-        Assert.Equal("p4", args["a"].Value);
+        Assert.Equal("8", args["a"].Value);
         Assert.Equal("Oslo-4", args["b"].Value);
     }
 
@@ -164,20 +178,15 @@ public class VarsTests : IDisposable
         vars.LoadComplexVars(12, new Dictionary<string, VarConfig> { ["x"] = new VarConfig { Name = "x", vType = "System.Int32", Value = "3" } });
 
         Assert.Equal("Ann and Bob, ", "{{name}} and {{user.name}}, {{nobody}}".ToMustacheCombine(new IdConfig(), vars));
-        Assert.Equal("3 in Oslo", "{{x}} in {{STATIC.city}}".ToMustacheCombine(new IdConfig { ComplexWebFlowId = 12 }, vars));
-        Assert.Equal("plain", "plain".ToMustacheCombine(new IdConfig(), vars));
-    }
-
-    private static bool IsCompleteJson(string path)
-    {
+        Environment.SetEnvironmentVariable("ElviTorRoot", "/srv/root");
         try
         {
-            JToken.Parse(File.ReadAllText(path));
-            return true;
+            Assert.Equal("3 in Oslo /srv/root", "{{x}} in {{STATIC.city}} {{ENV.ElviTorRoot}}".ToMustacheCombine(new IdConfig { ComplexWebFlowId = 12 }, vars));
         }
-        catch
+        finally
         {
-            return false;
+            Environment.SetEnvironmentVariable("ElviTorRoot", null);
         }
+        Assert.Equal("plain", "plain".ToMustacheCombine(new IdConfig(), vars));
     }
 }

@@ -43,15 +43,16 @@ public class LibsDbItemRequest : BasePageListRequest
 
 public class DataBaseTests : IDisposable
 {
-    private readonly string _dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+    // The file that DataBase.Init opens under the current folder.
+    private readonly string _dir = Path.Combine(Directory.GetCurrentDirectory(), "resources");
+    private readonly string _file = Path.Combine(Directory.GetCurrentDirectory(), "resources", "runtime", "System.IO.Data.Common.dll");
     private readonly AppsettingsConfig _savedConfig = AppsettingsUtility.Config;
     private readonly DbContext<LibsDbItem> _db;
 
     public DataBaseTests()
     {
-        Directory.CreateDirectory(_dir);
-        var connectString = "Data Source=" + Path.Combine(_dir, "test.db");
-        using (var connection = new SqliteConnection(connectString))
+        Directory.CreateDirectory(Path.GetDirectoryName(_file));
+        using (var connection = new SqliteConnection("Data Source=" + _file + ";Password=s3cret"))
         {
             connection.Open();
             using var command = connection.CreateCommand();
@@ -59,9 +60,9 @@ public class DataBaseTests : IDisposable
                 + "name TEXT, `key` TEXT, score INTEGER, category TEXT, tag TEXT, full_json TEXT)";
             command.ExecuteNonQuery();
         }
-        AppsettingsUtility.Config = new AppsettingsConfig { DbConnectString = connectString };
+        AppsettingsUtility.Config = new AppsettingsConfig();
         DataBase._db = null;
-        DataBase.Init("");
+        DataBase.Init("s3cret");
         _db = new DbContext<LibsDbItem>();
         Add("apple", "k1", 5, "fruit", "2020-01-01");
         Add("pear", "k2", 9, "fruit", "");
@@ -120,6 +121,15 @@ public class DataBaseTests : IDisposable
         Assert.True(_db.Delete(id));
         Assert.True(_db.DeleteByIds(new object[] { 1, 2 }));
         Assert.Equal(new[] { "fig", "plum", "leek" }, _db.GetList().Select(u => u.name));
+    }
+
+    [Fact]
+    public void InitOpensTheEncryptedFileWithItsPasswordOnly()
+    {
+        SqliteConnection.ClearAllPools();
+        Assert.DoesNotContain("apple", File.ReadAllText(_file));
+        AppsettingsUtility.Config = new AppsettingsConfig();
+        Assert.Contains("file is not a database", Assert.Throws<SqliteException>(() => DataBase.Init("wrong")).Message);
     }
 
     [Fact]

@@ -43,6 +43,8 @@ public class TextTests
         Assert.Equal(new[] { "y", "x" }, Text.GetRegexValue(html, "<b>[参数]</b>", "[参数1]", false));
         Assert.Equal(new[] { "z" }, Text.GetRegexValue("<b class=\"k\">z</b>", "<b(*)>[参数]</b>", "[参数1]", false));
         Assert.Empty(Text.GetRegexValue(html, "<i>[参数]</i>", "[参数1]", false));
+        Assert.Equal(new[] { "Apple=/p/1", "Fig=/p/3" }, Text.GetRegexValue("<a href=\"/p/1\">Apple</a><A HREF=\"/p/3\">Fig</A>",
+            "<a href=\"[参数]\">[参数]</a>", "[参数2]=[参数1]", true));
     }
 
     [Fact]

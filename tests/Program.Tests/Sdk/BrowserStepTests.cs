@@ -19,7 +19,7 @@ namespace Program.Tests.Sdk
 
             protected override void ComponentRun(string source, out string result)
             {
-                result = "clicked " + BrowserReturnModel?.data;
+                result = "clicked " + BrowserReturnModel?.data + " for " + source;
             }
         }
 
@@ -32,6 +32,7 @@ namespace Program.Tests.Sdk
             };
             step.Languages.ToLoadLanguage("zh", "{\"Name\":\"Click\"}");
             step.componentConfig = JToken.Parse("{\"selector\":\"#ok\"}");
+            step.inputDatas = "order-7";
             if (browser != null)
             {
                 step.BaseManager.Vars.Objects["web"] = browser;
@@ -72,7 +73,7 @@ namespace Program.Tests.Sdk
                 Assert.Equal("w1", request.winId);
                 Assert.Equal("click", request.data.actions[0].type);
                 Assert.Equal("#ok", (string)((JObject)request.data.actions[0].control)["selector"]);
-                Assert.Equal("clicked #ok", step.outputDatas);
+                Assert.Equal("clicked #ok for order-7", step.outputDatas);
                 Assert.False(CommonBrowserOperate.AllBrowserReturnMsg.ContainsKey(request.data.actions[0].controlid));
 
                 reply = new BrowserReturnModel { state = false, message = "element missing" };
@@ -98,6 +99,40 @@ namespace Program.Tests.Sdk
             finally
             {
                 Console.SetOut(oldOut);
+                BaseComponentFuncs.Browser = oldFuncs;
+            }
+        }
+
+        [Fact]
+        public void BusyReplyStopsTheRunningTaskAndSendsTheRequestOnce()
+        {
+            var oldFuncs = BaseComponentFuncs.Browser;
+            var sent = new List<string>();
+            try
+            {
+                BaseComponentFuncs.Browser = new BrowserFunc
+                {
+                    SendOperateFunc = request =>
+                    {
+                        sent.Add(request.datatype);
+                        var busy = sent.Count == 1;
+                        CommonBrowserOperate.AllBrowserReturnMsg[request.data.actions[0].controlid] = new BrowserReturnModel
+                        {
+                            state = !busy,
+                            data = "#ok",
+                            message = busy ? "replay.start 失败: 已有一个进行中的任务" : "done"
+                        };
+                        return null;
+                    }
+                };
+                var step = NewStep(new Browser { WinId = "w1" });
+                step.Execute();
+
+                Assert.Equal(new[] { "browserControl.replay.start", "browserControl.replay.stop", "browserControl.replay.start" }, sent);
+                Assert.Equal("clicked #ok for order-7", step.outputDatas);
+            }
+            finally
+            {
                 BaseComponentFuncs.Browser = oldFuncs;
             }
         }

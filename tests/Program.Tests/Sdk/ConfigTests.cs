@@ -123,6 +123,7 @@ namespace Program.Tests.Sdk
             vars.FlowVar["json"] = "[\"p\",\"q\"]";
 
             Assert.Equal("[a, b, c]", "[{{#join FlowVar.list}}]".ToMustacheCombine(new IdConfig(), vars));
+            Assert.Equal("a, b, c", "{{#ui FlowVar.list}}".ToMustacheCombine(new IdConfig(), vars));
             Assert.Equal("\"p\"", "{{#first FlowVar.json}}{{json}}{{/first}}".ToMustacheCombine(new IdConfig(), vars));
         }
 

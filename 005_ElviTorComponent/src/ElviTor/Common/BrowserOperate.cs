@@ -6,8 +6,9 @@ using ElviTor.Libs;
 namespace ElviTor.Common
 {
     /// <summary>
-    /// Sends browser requests through the host's hook; replies for this run arrive in
-    /// BrowserReciveMsgs under their control id.
+    /// Sends browser requests through the host's hook, recording each in
+    /// CommonBrowserOperate.AllBrowserOperate under its control id; the host puts each reply in
+    /// CommonBrowserOperate.AllBrowserReturnMsg under the same id, where the step reads it.
     /// </summary>
     public class BrowserOperate
     {

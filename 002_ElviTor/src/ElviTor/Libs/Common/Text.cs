@@ -50,7 +50,7 @@ namespace ElviTor.Libs.Common
                     string url = ma.Result("${" + names[0] + "}");
                     // Re-runs the same pattern over the extracted text so the template can
                     // rearrange the captured parameters.
-                    url = System.Text.RegularExpressions.Regex.Replace(url, strreg, strrpls);
+                    url = reg.Replace(url, strrpls);
                     // Keeps only the first occurrence of each result, in match order.
                     if (!re.Contains(url)) re.Add(url);
                 }
