@@ -2,7 +2,7 @@
 namespace SqlSugar
 {
     /// <summary>
-    /// Database kinds, numbered as in SqlSugar.
+    /// Database kinds the data access connects to.
     /// </summary>
     public enum DbType
     {
