@@ -383,11 +383,12 @@ namespace ElviTor.Component
             foreach (var item in dic)
             {
                 VarConfig? varConfig = null;
-                // Configs are looked up by name in the global VarsConfigs only, also for compound
-                // variables.
-                if (this.VarsConfigs.Any(u => u.Name == item.Key))
+                // Configs are looked up by name in the global VarsConfigs, or in the compound
+                // variable's own configs for complex_id.
+                var configs = complex_id == 0 ? this.VarsConfigs : this.ComplexVarConfigs[complex_id.ToString()];
+                if (configs.Any(u => u.Name == item.Key))
                 {
-                    varConfig = this.VarsConfigs.Where(u => u.Name == item.Key).FirstOrDefault();
+                    varConfig = configs.Where(u => u.Name == item.Key).FirstOrDefault();
                 }
                 varConfig = varConfig.ToDeepCopy();
                 // Strings are stored as they are; other values are stored as JSON text, which

@@ -277,7 +277,7 @@ namespace ElviTor.Component.IComponents
                         }
                         BrowserApiOperate.Send(stopRequest);
                         resetStop++;
-                        this.BrowserReturnModel = this.WaitBrowserResultMessage(guid, request.datatype);
+                        this.BrowserReturnModel = this.WaitBrowserResultMessage(stopGuid, stopRequest.datatype);
                     }
                     else
                     {

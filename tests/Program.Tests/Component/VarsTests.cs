@@ -123,6 +123,14 @@ public class VarsTests : IDisposable
         Assert.Equal(4, manager.Vars.ToImportVar(path, "price"));
         manager.Vars.ToExportVar(path, "tags");
         Assert.Equal(new List<string> { "a", "b" }, manager.Vars.ToImportVar(path));
+        manager.Vars.LoadComplexVars(12, new Dictionary<string, VarConfig>
+        {
+            ["x"] = new VarConfig { Name = "x", vType = "System.Int32", Value = "3" },
+            ["price"] = new VarConfig { Name = "price", vType = "System.String", Value = "cheap" },
+        });
+        manager.Vars.ToExportVar(path, "*", 12);
+        Assert.Equal(3, manager.Vars.ToImportVar(path, "x"));
+        Assert.Equal("cheap", manager.Vars.ToImportVar(path, "price"));
         Assert.Throws<Exception>(() => manager.Vars.ToImportVar(Path.Combine(folder, "none.json")));
     }
 

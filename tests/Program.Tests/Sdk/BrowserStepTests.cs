@@ -108,6 +108,7 @@ namespace Program.Tests.Sdk
         {
             var oldFuncs = BaseComponentFuncs.Browser;
             var sent = new List<string>();
+            var ids = new List<string>();
             try
             {
                 BaseComponentFuncs.Browser = new BrowserFunc
@@ -115,6 +116,7 @@ namespace Program.Tests.Sdk
                     SendOperateFunc = request =>
                     {
                         sent.Add(request.datatype);
+                        ids.Add(request.data.actions[0].controlid);
                         var busy = sent.Count == 1;
                         CommonBrowserOperate.AllBrowserReturnMsg[request.data.actions[0].controlid] = new BrowserReturnModel
                         {
@@ -130,6 +132,7 @@ namespace Program.Tests.Sdk
 
                 Assert.Equal(new[] { "browserControl.replay.start", "browserControl.replay.stop", "browserControl.replay.start" }, sent);
                 Assert.Equal("clicked #ok for order-7", step.outputDatas);
+                Assert.False(CommonBrowserOperate.AllBrowserReturnMsg.ContainsKey(ids[1]));
             }
             finally
             {
