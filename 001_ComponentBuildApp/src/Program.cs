@@ -226,9 +226,13 @@ internal class Program
         process.BeginOutputReadLine();
         process.BeginErrorReadLine();
 
-        // The exit code is not checked; a failed build is detected later by the missing output
-        // dll.
+        // A failed build stops here, so a dll left by an earlier build is never zipped.
         process.WaitForExit();
+        if (process.ExitCode != 0)
+        {
+            Console.WriteLine(ComponentName + "  Build failed. ");
+            Environment.Exit(1);
+        }
 
     }
 
@@ -511,6 +515,8 @@ internal class Program
                     catch (Exception ex)
                     {
                         Console.WriteLine("Load component zip " + zipPath + " error:"+componentName+" "+ex.Message+"！");
+                        // A descriptor missing its languages or hash is not written.
+                        _basecomponent = null;
                     }
                     //关闭压缩句柄
                     zip.Close();
@@ -606,13 +612,13 @@ internal class Program
                 devName = devName.Substring(0, devName.IndexOf("/"));
             }
             // The component's own entry is skipped since its dll is added to the zip separately.
-            if (devName == ComponentName)
+            if (devName == ComponentProjectFileName)
             {
                continue;
             }
-            // This checks IgnoreDllList only, which holds names such as "ElviTor.Libs/1.0.0";
-            // exact name and version must match.
-            if (IgnoreDllList.Contains(propertyjson.Name))
+            // Editor builds load IgnoreDeps into IgnoreDllListEditor, other builds into
+            // IgnoreDllList; exact name and version, such as "ElviTor.Libs/1.0.0", must match.
+            if (IgnoreDllList.Contains(propertyjson.Name) || IgnoreDllListEditor.Contains(propertyjson.Name))
                 continue;
             //复制依赖
             Console.WriteLine("Copy " + propertyjson.Name);

@@ -60,9 +60,49 @@ namespace Program.Tests.BuildApp
         }
 
         [Fact]
+        public void RenamedComponentLeavesItsOwnDllOutOfDepsAndAFailedBuildGivesNoZip()
+        {
+            var components = Path.Combine(ComponentsTests.Root, "001_ComponentBuildApp", "src", "bin", Configuration, "net10.0", "components");
+            var name = "copy" + Guid.NewGuid().ToString("N");
+            var folder = Path.Combine(components, name);
+            Directory.CreateDirectory(Path.Combine(folder, "backend", "Resources"));
+            File.WriteAllText(Path.Combine(folder, "package.json"), File.ReadAllText(Path.Combine(components, "test", "package.json")).Replace("\"dev_name\": \"test\"", "\"dev_name\": \"Arithmetic\""));
+            foreach (var file in new[] { "test.csproj", "Component.cs", "ComponentConfig.cs", Path.Combine("Resources", "zh.json") })
+                File.Copy(Path.Combine(components, "test", "backend", file), Path.Combine(folder, "backend", file));
+            try
+            {
+                var zip = Path.Combine(_dist, "test_1.0.0.zip");
+                Assert.Contains("OutPath: " + zip, Run("-n", name, "-z", _dist, "-i", "false"));
+                using (var archive = ZipFile.OpenRead(zip))
+                {
+                    Assert.DoesNotContain("deps/test.dll", archive.Entries.Select(e => e.FullName));
+                }
+
+                File.Delete(zip);
+                File.WriteAllText(Path.Combine(folder, "backend", "Broken.cs"), "class Broken {");
+                var output = Run("-n", name, "-z", _dist, "-i", "false");
+                Assert.Contains("Build failed", output);
+                Assert.False(File.Exists(zip));
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+        }
+
+        [Fact]
         public void NonEditorZipOfStringToQrcoderRunsInTheHost()
         {
             var zip = Path.Combine(_dist, "StringToQrcoder_1.0.0.zip");
+            Run("-n", "StringToQrcoder", "-z", _dist);
+            using (var archive = ZipFile.OpenRead(zip))
+            {
+                // Packages the SDK ships (IgnoreDeps) stay out of an editor zip; the component's own stay in.
+                var names = archive.Entries.Select(e => e.FullName).ToList();
+                Assert.Contains("deps/QRCoder.dll", names);
+                Assert.DoesNotContain("deps/Newtonsoft.Json.dll", names);
+            }
+
             Assert.Contains("OutPath: " + zip, Run("-n", "StringToQrcoder", "-z", _dist, "-i", "false"));
 
             var host = Path.Combine(ComponentsTests.Root, "examples", "ComponentHost");
