@@ -66,6 +66,11 @@ public class AppiumDriverTests : IDisposable
         _driver.ScreenshotSaveFile(Path.Combine(_dir, "shot.png"));
         Assert.Equal(png, File.ReadAllBytes(Path.Combine(_dir, "shot.png")));
 
+        // Only an Android session reports the app in front.
+        var ios = new MyAppiumDriver(_uri, new AppiumOptions { PlatformName = "ios" });
+        Assert.Equal("", ios.CurrentPackage());
+        ios.Quit();
+
         _driver.RemoveApp("com.demo");
         Assert.False(_driver.IsAppInstalled("com.demo"));
         Assert.Equal("", _driver.CurrentPackage());

@@ -1,4 +1,5 @@
 using AutoMapper;
+using ElviTor.Libs;
 using ElviTor.Libs.Common;
 using ElviTor.Libs.DataBase;
 using Microsoft.Data.Sqlite;
@@ -158,5 +159,9 @@ public class DataBaseTests : IDisposable
         Assert.False(result.state);
         Assert.Contains("LibsDbMissing", result.message);
         Assert.Null(result.data);
+        Assert.Equal("not found", new BaseResult<int>(404, "not found").message);
+        var paged = new BasePageListResult<LibsDbItem>(404, "not found");
+        Assert.False(paged.state);
+        Assert.Equal("not found", paged.message);
     }
 }

@@ -35,6 +35,7 @@ public class PathHelperTests : IDisposable
 
         var users = Path.Combine(_root, "a", "users");
         Assert.Equal(users, paths.UserDataPath);
+        Assert.Equal(Path.Combine(_root, "a", "ElviTor"), paths.ElectronPath);
         Assert.Equal(Path.Combine(_base, "components"), paths.ComponentFolder);
         foreach (var folder in new[] { "taskconfigs", "caches", "dist", "appresources", "staticresources", "editor" })
         {

@@ -40,13 +40,13 @@ namespace ElviTor.Libs
         }
         /// <summary>
         /// state is derived from the code: 0 gives true and any nonzero code, such as 404, gives
-        /// false. message keeps its default text.
+        /// false. A given errorMessage replaces the default message text.
         /// </summary>
         public BaseResult(int failCode = 0, string errorMessage = "")
         {
             this.code = failCode;
             this.state = failCode == 0;
-            errorMessage = "";
+            if (errorMessage != "") this.message = errorMessage;
             return;
         }
 
@@ -99,7 +99,7 @@ namespace ElviTor.Libs
         {
             this.code = failCode;
             this.state = failCode == 0;
-            errorMessage = "";
+            if (errorMessage != "") this.message = errorMessage;
             return;
         }
 

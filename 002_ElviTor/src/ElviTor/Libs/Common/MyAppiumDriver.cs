@@ -48,7 +48,7 @@ namespace ElviTor.Libs.Common
                     _driver = new AndroidDriver<AppiumWebElement>(_uri, _options);
                     return;
             }
-            _driver = new AndroidDriver<AppiumWebElement>(_uri, _options);
+            _driver = new IOSDriver<AppiumWebElement>(_uri, _options);
 
         }
 
@@ -321,6 +321,7 @@ namespace ElviTor.Libs.Common
         }
         public void Quit()
         {
+            _timer.Dispose();
             _driver.Quit();
         }
     }

@@ -209,7 +209,7 @@ namespace ElviTor.Libs.Common
                         DirectoryInfo directoryInfo = new DirectoryInfo(CurrentBaseFolder);
                         var electronProcessWorkDir = directoryInfo.Parent;
                         var electronResourcePath = electronProcessWorkDir?.Parent;
-                        _electronPath = Path.Combine(electronResourcePath.FullName, "ElviTor.exe");
+                        _electronPath = Path.Combine(electronResourcePath.FullName, RuntimeInformation.IsOSPlatform(OSPlatform.Windows) ? "ElviTor.exe" : "ElviTor");
                     }
                     if (RuntimeInformation.IsOSPlatform(OSPlatform.OSX))
                     {

@@ -142,8 +142,9 @@ namespace ElviTor.Libs.Common
                 }
 
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Logger.Error(ex.Message);
             }
         }
 

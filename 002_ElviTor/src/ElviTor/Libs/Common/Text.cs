@@ -476,7 +476,7 @@ namespace ElviTor.Libs.Common
                 filename = filename.Substring(0, filename.IndexOf("?"));
             }
             string fileExt = "";
-            if (filename.IndexOf(".") > -1)
+            if (filename.LastIndexOf('.') > filename.LastIndexOf('/'))
                 fileExt = filename.Substring(filename.LastIndexOf('.')).ToLower();
             return RadomFileNameWithoutExt() + fileExt;
         }

@@ -219,9 +219,9 @@ namespace ElviTor.Libs.DataBase
             foreach (var queryModel in queryDic)
             {
                 if (queryModel.value == null) continue;
-                // keyword is not a column but is still let through, so it can carry an orlike
+                // keyword is not a column but is still let through when it carries an orlike
                 // search across the listed fields.
-                if (CanQuery(queryModel.name) || queryModel.name == "keyword")
+                if (CanQuery(queryModel.name) || queryModel.name == "keyword" && queryModel.value.StartsWith("orlike-"))
                 {
                     var condition = GetSelectConditionModelForColumn(queryModel.name, queryModel.value, queryModel.fields);
                     if (condition != null)

@@ -34,11 +34,12 @@ namespace ElviTor.Libs.DataBase
 
                         foreach (var obj1 in attrArry)
                         {
-                            // NoQuery clears the value. Attributes seen later in the loop then
-                            // have nothing to prefix, so the property is left out.
+                            // NoQuery clears the value and ends the loop, so no later attribute
+                            // prefixes it and the property is left out.
                             if (obj1 is NoQueryAttribute)
                             {
                                 value = "";
+                                break;
                             }
                             else
                             {
