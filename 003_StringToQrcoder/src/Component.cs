@@ -21,11 +21,11 @@ namespace StringToQrcoder
 				source = "";
 			try
 			{
-				QRCodeGenerator qrGenerator = new QRCodeGenerator();
-				QRCodeData qrCodeData = qrGenerator.CreateQrCode(source, QRCodeGenerator.ECCLevel.Q);
-				QRCode qrCode = new QRCode(qrCodeData);
-				Bitmap qrCodeImage = qrCode.GetGraphic(5);
-				MemoryStream ms = new MemoryStream();
+				using QRCodeGenerator qrGenerator = new QRCodeGenerator();
+				using QRCodeData qrCodeData = qrGenerator.CreateQrCode(source, QRCodeGenerator.ECCLevel.Q);
+				using QRCode qrCode = new QRCode(qrCodeData);
+				using Bitmap qrCodeImage = qrCode.GetGraphic(5);
+				using MemoryStream ms = new MemoryStream();
 				qrCodeImage.Save(ms, ImageFormat.Jpeg);
 				byte[] bytes = ms.ToArray();
 				result = "data:image/jpeg;base64," + Convert.ToBase64String(bytes);
@@ -34,11 +34,11 @@ namespace StringToQrcoder
 				File.WriteAllBytes(filePath, bytes);
 				Info(Resources["success"]);
 			}
-			catch (Exception)
+			catch (Exception ex)
 			{
-				// Any failure yields an empty string rather than an exception.
+				// Any failure yields an empty string rather than an exception; the cause is logged.
 				result = "";
-				Info(Resources["error"]);
+				Info(Resources["error"] + " " + ex.Message);
 			}
 		}
 	}
