@@ -371,9 +371,10 @@ namespace ElviTor.Component
             try
             {
                 var text = ToGetObject(component);
-                // The value is round-tripped through JSON as a list of numbers; each is truncated
-                // and its low byte kept, so 3.9 gives 3 and 257 gives 1.
-                var list = JsonConvert.DeserializeObject<List<double>>(JsonConvert.SerializeObject(text));
+                // Template text is read as JSON and other values are round-tripped through JSON, as
+                // a list of numbers; each is truncated and its low byte kept, so 3.9 gives 3 and
+                // 257 gives 1.
+                var list = JsonConvert.DeserializeObject<List<double>>(text is string ? (string)text : JsonConvert.SerializeObject(text));
                 // Any failure, including input that is not a number list, returns null.
                 if (list == null) { return null; }
                 byte[] arr = new byte[list.Count];

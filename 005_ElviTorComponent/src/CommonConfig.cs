@@ -159,7 +159,7 @@ namespace ElviTor.Component
             else
             {
                 /// 需要验证表达式 ， # 表达式 ， ？ = 泛型表达式
-                object _val = string.Empty;
+                object _val = null;
                 // otype is null when vType does not name a known variable type; it decides below
                 // whether a default value can be built.
                 var otype = baseManager.Vars.GetVarType(vType);
@@ -187,7 +187,7 @@ namespace ElviTor.Component
                         ///基础类型 默认可以赋值
                 if(otype!=null|| _val is string)
                 {
-                    return VarsManager.CreateVarDefaultValue(this.vType, _val.ToString());
+                    return VarsManager.CreateVarDefaultValue(this.vType, (_val ?? string.Empty).ToString());
 
                 }
                 // Reached only when the type is unknown and no usable expression result exists,

@@ -23,11 +23,10 @@ namespace ElviTor.Component
             }
             set
             {
-                // An item already in the list is inserted again at its own position, so the list
-                // then holds it twice.
+                // An item already in the list replaces itself at its own position.
                 if (EventConfigs.Contains(value))
                 {
-                    EventConfigs.Insert(EventConfigs.IndexOf(value), value);
+                    EventConfigs[EventConfigs.IndexOf(value)] = value;
                 }
                 else
                 {

@@ -43,13 +43,19 @@ namespace ElviTor.Component
                 // Stops the fingerprint browser through its local HTTP service on fbServerPort;
                 // only done for browserType 2 with a positive fbId.
                 string url = $"http://127.0.0.1:{fbServerPort}/api/openapi/fingerprintbrowser/stop?id={fbId}";
-                HttpClient httpClient = new HttpClient();
-                // Blocks on the request; a failure to connect throws and the CloseFunc callback
-                // below is then skipped.
-                var response = httpClient.PostAsync(url, new StringContent("{}")).Result;
-                if (response.StatusCode == HttpStatusCode.OK)
+                // Blocks on the request; a failure to connect is ignored so that the CloseFunc
+                // callback below still closes the window.
+                try
                 {
-                    var res = response.Content.ReadAsStringAsync().Result;
+                    using HttpClient httpClient = new HttpClient();
+                    using var response = httpClient.PostAsync(url, new StringContent("{}")).Result;
+                    if (response.StatusCode == HttpStatusCode.OK)
+                    {
+                        var res = response.Content.ReadAsStringAsync().Result;
+                    }
+                }
+                catch (Exception)
+                {
                 }
             }
 

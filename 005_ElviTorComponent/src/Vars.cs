@@ -33,6 +33,11 @@ public class Vars
     public Dictionary<string, Dictionary<string, object>> ComplexVars { get; set; } = new();
 
     /// <summary>
+    /// 子流程变量配置
+    /// </summary>
+    public Dictionary<string, List<VarConfig>> ComplexVarConfigs { get; set; } = new();
+
+    /// <summary>
     /// 流程参数
     /// </summary>
     public Dictionary<string, ArgValueConfig> ARG { get; set; } = new();
@@ -136,7 +141,7 @@ public class Vars
     public void ToExportVar(string path, string name = "*", int complex_id = 0)
     {
         var directory = Path.GetDirectoryName(path);
-        if (!Directory.Exists(directory))
+        if (!string.IsNullOrEmpty(directory) && !Directory.Exists(directory))
         {
             Directory.CreateDirectory(directory);
         }
@@ -164,13 +169,15 @@ public class Vars
         foreach (var item in vars)
         {
             VarConfig? var_config = null;
-            if (FlowVarConfigs.Any(u => u.Name == item.Key))
+            // A sub-flow's variables are looked up in its own configs.
+            var configs = complex_id == 0 ? FlowVarConfigs : ComplexVarConfigs[complex_id.ToString()];
+            if (configs.Any(u => u.Name == item.Key))
             {
-                var_config = FlowVarConfigs.Where(u => u.Name == item.Key).FirstOrDefault();
+                var_config = configs.Where(u => u.Name == item.Key).FirstOrDefault();
             }
 
-            // The matched config is copied so that setting Value does not change the entry in
-            // FlowVarConfigs.
+            // The matched config is copied so that setting Value does not change the stored
+            // entry.
             var_config = var_config.ToDeepCopy();
             // Strings are stored as they are; every other value is stored as its JSON text, which
             // CreateVarDefaultValue can later deserialize back by vType.
@@ -396,7 +403,8 @@ public class Vars
         // Each sub-flow id gets a freshly built set that replaces any earlier one; values are
         // created from each config's vType and value.
         ComplexVars[complex_web_id.ToString()] = dic.ToDictionary(key => key.Key,
-            value => CreateVarDefaultValue(value.Value.vType, value.Value.Value))!;
+            value => CreateVarDefaultValue(value.Value.vType, value.Value.Value ?? ""))!;
+        ComplexVarConfigs[complex_web_id.ToString()] = dic.Values.ToList();
     }
 
     public void LoadComplexArgs(int id, Dictionary<string, ArgValueConfig> dic)
@@ -436,9 +444,9 @@ public class Vars
             dynamic? ori = JsonConvert.DeserializeObject<JToken>(JsonConvert.SerializeObject(start));
             var ls = JsonConvert.DeserializeObject<List<object>>(JsonConvert.SerializeObject(value));
             ls!.AddRange(ori);
-            // The notification passes the merged list as the old value and the added value as the
-            // new value, and it runs before the dictionary entry is replaced.
-            VarChangeAct?.Invoke(flow_id, var_name, ls, value, "");
+            // The notification passes the previous value as the old value and the added value as
+            // the new value, and it runs before the dictionary entry is replaced.
+            VarChangeAct?.Invoke(flow_id, var_name, start, value, "");
             vars[var_name] = ls;
         }
     }

@@ -249,9 +249,10 @@ namespace ElviTor.Component
                 }
                 catch
                 {
-                    // A variable whose default cannot be created is logged and skipped, but its
-                    // config still becomes part of VarsConfigs.
+                    // A variable whose default cannot be created is logged and kept with a null
+                    // value, since its config still becomes part of VarsConfigs.
                     Logger.Error($"Create {item.Name} error.", false);
+                    this.Vars.TryAdd(item.Name, null);
                 }
             }
             this.VarsConfigs = varConfigs;
@@ -305,7 +306,7 @@ namespace ElviTor.Component
             if (varConfigs.Count == 0) return;
             // Keys come from the dictionary keys, not VarConfig.Name, and each call replaces the
             // whole set for this compound id.
-            Dictionary<string, object> defaultDic = varConfigs.ToDictionary(key => key.Key, value => CreateVarDefaultValue(value.Value.vType, value.Value.Value));
+            Dictionary<string, object> defaultDic = varConfigs.ToDictionary(key => key.Key, value => CreateVarDefaultValue(value.Value.vType, value.Value.Value ?? ""));
             ConcurrentDictionary<string, object> concurrentDic = new ConcurrentDictionary<string, object>();
             foreach (var item in defaultDic)
             {
@@ -358,7 +359,7 @@ namespace ElviTor.Component
         {
             // Creates the target folder when it does not exist before writing.
             string directoryName = Path.GetDirectoryName(path);
-            if (!Directory.Exists(directoryName))
+            if (!string.IsNullOrEmpty(directoryName) && !Directory.Exists(directoryName))
             {
                 Directory.CreateDirectory(directoryName);
             }

@@ -21,6 +21,8 @@ namespace ElviTor.Component.Common
             {
                 return "System.Object";
             }
+            // An array is named after its element type, so List<int>[] keeps both parts.
+            if (type.IsArray) return ReadTypeName(type.GetElementType()) + "[" + new string(',', type.GetArrayRank() - 1) + "]";
             var fullName = type.FullName;
             // The match on a backtick, a digit and "[" only hits closed generic types; open ones
             // such as List`1 pass through unchanged.

@@ -188,6 +188,8 @@ namespace ElviTor.Component.Common
                 // CurrentParallelKey.
                 if (vars2.IsParallel)
                 {
+                    // Each branch renders its own copy, so the caller's item is not overwritten.
+                    if (vars2 == vars) vars2 = vars.DeepClone();
                     vars2.item = vars2.CurrentParallelForEachItems[id.CurrentParallelKey];
                 }
                 input2 = generator1.Render(vars2);

@@ -201,7 +201,7 @@ namespace ElviTor.Component.IComponents
                 {
                     // "STATIC." writes to the main-flow variable without the prefix, and only when
                     // that variable already exists; otherwise the name, prefix included, is stored
-                    // in the sub-flow table.
+                    // in the sub-flow table, or dropped when the sub-flow has none.
                     if (name.Contains("STATIC.")&&Vars.Vars.ContainsKey(name.Replace("STATIC.","")))
                     {
                         name = name.Replace("STATIC.", "");
@@ -213,7 +213,7 @@ namespace ElviTor.Component.IComponents
                         name = name.Replace("ARG.", "");
                         Vars.ComplexArgs[identify.ComplexWebFlowId.ToString()][name] = value;
                     }
-                    else
+                    else if (Vars.ComplexVars.ContainsKey(identify.ComplexWebFlowId.ToString()))
                     {
                         Vars.ComplexVars[identify.ComplexWebFlowId.ToString()][name] = value;
                     }
@@ -268,7 +268,7 @@ namespace ElviTor.Component.IComponents
                 value = value?.ToString() ?? "";
 
             }
-            else if (vType == "System.Byte[]")
+            else if (vType == "System.Byte[]" && !(value is byte[]))
             {
                 // The value goes through JSON as a list of doubles so that arrays, lists and JS
                 // numbers all reduce to one shape; each element is then cast to byte, e.g. 65.0

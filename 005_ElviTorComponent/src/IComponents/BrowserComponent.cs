@@ -313,7 +313,7 @@ namespace ElviTor.Component.IComponents
             BrowserReturnModel msg = null;
             var task = Task.Factory.StartNew(() =>
             {
-                while (true)
+                while (stopwatch.IsRunning)
                 {
                     try
                     {
@@ -336,8 +336,8 @@ namespace ElviTor.Component.IComponents
 
                 }
             });
-            // Wait returns false on timeout and does not cancel the task, so a missing reply shows
-            // up as a null msg.
+            // Wait returns false on timeout, so a missing reply shows up as a null msg; stopping the
+            // stopwatch then ends the polling, so a late reply is not taken by this wait.
             task.Wait(this.TimeOut + 2000);
             stopwatch.Stop();
             if (task.IsCanceled || msg == null)

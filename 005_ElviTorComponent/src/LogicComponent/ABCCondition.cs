@@ -77,7 +77,7 @@ namespace ElviTor.Component.LogicComponent
                 {
                     // Script engines read true and false in lowercase, so a bare "True" or "False"
                     // is lowered before it runs.
-                    if (complex_health_condition == "False" || complex_health_condition == "True")
+                    if (complex_health_condition.Trim() == "False" || complex_health_condition.Trim() == "True")
                     {
                         complex_health_condition = complex_health_condition.ToLower();
                     }

@@ -81,6 +81,8 @@ namespace ElviTor.Component.LogicComponent
                 }
                 catch (BreakException)
                 {
+                    // Emptying the queue stops the other workers too.
+                    queue.Clear();
                     break;
                 }
                 catch (ContinueException)

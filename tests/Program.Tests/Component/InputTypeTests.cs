@@ -76,6 +76,7 @@ public class InputTypeTests : IDisposable
         var table = Input("T", "[{\"id\":1,\"who\":\"{{name}}\"}]").ToGetDataTable(component);
         Assert.Equal("Ann", table.Rows[0]["who"]);
         Assert.Equal(new byte[] { 65, 3, 1 }, Input("#", "[65, 3.9, 257]").ToGetBytes(component));
+        Assert.Equal(new byte[] { 1, 2 }, Input("T", "[1, 2]").ToGetBytes(component));
         Assert.Equal(new DateTime(2024, 5, 6, 7, 8, 9), Input("T", "2024-05-06 07:08:09").ToGetDataTime(component));
         var epochDay = new DateTime(1970, 1, 2, 0, 0, 0, DateTimeKind.Utc).ToLocalTime();
         Assert.Equal(epochDay, Input("#", "new Date(86400000)").ToGetDataTime(component));

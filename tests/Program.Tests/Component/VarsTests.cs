@@ -76,15 +76,17 @@ public class VarsTests : IDisposable
         {
             ["x"] = new VarConfig { Id = "cx", Name = "x", vType = "System.Int32", Value = "3" },
             ["price"] = new VarConfig { Id = "cp", Name = "price", vType = "System.Int32", Value = "100" },
+            ["empty"] = new VarConfig { Name = "empty", vType = "System.Int32" },
         });
         manager.Vars.LoadComplexArgConfigs(12, new Dictionary<string, ArgValueConfig>
         {
             ["doubled"] = new ArgValueConfig { Type = "#", value = "price * 2", vType = "System.Int32" },
             ["label"] = new ArgValueConfig { Type = "T", value = "{{STATIC.city}}!" },
+            ["raw"] = new ArgValueConfig { Type = "V", vType = "No.Such.Type", Value = "kept" },
         });
 
         // Arguments are computed in the calling flow (price 4), the sub-flow's own price hides it.
-        Assert.Equal("8 Oslo! 3 100 Oslo", "{{ARG.doubled}} {{ARG.label}} {{x}} {{price}} {{STATIC.city}}".ToCompileText(manager, sub, false));
+        Assert.Equal("8 Oslo! 3 100 Oslo kept", "{{ARG.doubled}} {{ARG.label}} {{x}} {{price}} {{STATIC.city}} {{ARG.raw}}".ToCompileText(manager, sub, false));
         Assert.Equal(11.0, "x + ARG.doubled".ToExecuteCondition(manager, sub, false).AsNumber());
 
         manager.SetVarValue("STATIC.city", "System.String", "Rome", sub);
@@ -96,6 +98,7 @@ public class VarsTests : IDisposable
         Assert.Equal(3, manager.GetVarValue("x", sub));
         Assert.Equal(4, manager.GetVarValue("price", new IdConfig()));
         Assert.Equal(100, manager.GetVarValue("price", sub));
+        Assert.Equal(0, manager.GetVarValue("empty", sub));
         Assert.Equal("System.Int32", manager.GetVarTypeByName("x", sub));
         Assert.Equal("x", manager.GetVarName("cx", sub));
     }
@@ -107,6 +110,7 @@ public class VarsTests : IDisposable
         Assert.Equal<object>(3, BaseComponentRunManager.ConverVarType("System.Int32", 3.9));
         Assert.Equal<object>("5", BaseComponentRunManager.ConverVarType("System.String", 5));
         Assert.Equal<object>(new byte[] { 65, 66 }, BaseComponentRunManager.ConverVarType("System.Byte[]", new List<double> { 65, 66 }));
+        Assert.Equal<object>(new byte[] { 7, 8 }, BaseComponentRunManager.ConverVarType("System.Byte[]", new byte[] { 7, 8 }));
         GeoPoint point = BaseComponentRunManager.ConverVarType(typeof(GeoPoint).FullName, JObject.Parse("{\"X\":1,\"Y\":2}"));
         Assert.Equal(2, point.Y);
         Assert.Null((object)BaseComponentRunManager.ConverVarType("System.Int32", null));
@@ -165,6 +169,17 @@ public class VarsTests : IDisposable
         vars.ToExportVar(path, "*");
         Assert.Equal(5, vars.ToImportVar(path));
         Assert.Equal("hi", vars.ToImportVar(path, "s"));
+        // A plain file name lands in the current folder; a sub-flow exports with its own configs.
+        var plain = Guid.NewGuid().ToString("N") + ".json";
+        try
+        {
+            vars.ToExportVar(plain, "*", 3);
+            Assert.Equal(4, vars.ToImportVar(plain, "y"));
+        }
+        finally
+        {
+            File.Delete(plain);
+        }
 
         vars.ARG["a"] = new ArgValueConfig { Type = "#", Value = "price * 2" };
         vars.ARG["b"] = new ArgValueConfig { Type = "T", Value = "{{STATIC.city}}-{{price}}" };
@@ -196,5 +211,11 @@ public class VarsTests : IDisposable
             Environment.SetEnvironmentVariable("ElviTorRoot", null);
         }
         Assert.Equal("plain", "plain".ToMustacheCombine(new IdConfig(), vars));
+
+        // A parallel branch renders its own item and leaves the caller's alone.
+        vars.IsParallel = true;
+        vars.CurrentParallelForEachItems["b1"] = "pear";
+        Assert.Equal("pear", "{{item}}".ToMustacheCombine(new IdConfig { CurrentParallelKey = "b1" }, vars));
+        Assert.Null(vars.item);
     }
 }

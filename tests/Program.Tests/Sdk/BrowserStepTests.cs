@@ -55,7 +55,7 @@ namespace Program.Tests.Sdk
                     SendOperateFunc = request =>
                     {
                         sent.Add(request);
-                        CommonBrowserOperate.AllBrowserReturnMsg[request.data.actions[0].controlid] = reply;
+                        if (reply != null) CommonBrowserOperate.AllBrowserReturnMsg[request.data.actions[0].controlid] = reply;
                         return null;
                     },
                     CloseFunc = (runId, winId, type, isDefault) =>
@@ -82,6 +82,14 @@ namespace Program.Tests.Sdk
                 Assert.Contains("element missing", ex.Message);
                 Assert.Equal(string.Empty, failed.outputDatas);
 
+                // With no reply the step times out, and a reply arriving later is left untaken.
+                reply = null;
+                Assert.Contains("Timeout", Assert.ThrowsAny<Exception>(() => NewStep(browser).Execute()).Message);
+                var late = sent.Last().data.actions[0].controlid;
+                CommonBrowserOperate.AllBrowserReturnMsg[late] = new BrowserReturnModel { state = true };
+                Thread.Sleep(300);
+                Assert.True(CommonBrowserOperate.AllBrowserReturnMsg.TryRemove(late, out _));
+
                 sent.Clear();
                 var log = new StringWriter();
                 Console.SetOut(log);
@@ -95,6 +103,13 @@ namespace Program.Tests.Sdk
 
                 browser.Close();
                 Assert.Equal((7, "w1", 0, false), Assert.Single(closed));
+                // A fingerprint browser whose local service is down is still closed.
+                var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+                listener.Start();
+                var port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+                listener.Stop();
+                new Browser { WinId = "w2", runId = 8, browserType = 2, fbId = 3, fbServerPort = port }.Close();
+                Assert.Equal((8, "w2", 2, false), closed[1]);
             }
             finally
             {
