@@ -47,7 +47,6 @@ namespace ElviTor.Libs
             this.code = failCode;
             this.state = failCode == 0;
             if (errorMessage != "") this.message = errorMessage;
-            return;
         }
 
         /// <summary>
@@ -100,7 +99,6 @@ namespace ElviTor.Libs
             this.code = failCode;
             this.state = failCode == 0;
             if (errorMessage != "") this.message = errorMessage;
-            return;
         }
 
         /// <summary>

@@ -133,8 +133,8 @@ namespace ElviTor.Libs.Common
             {
                 tempClearTimer.Enabled = false;
                 // 删除符合条件的文件
-                FileInfo[] dir = new DirectoryInfo(UploadTempFolder).GetFiles();
-                foreach (var f in dir)
+                FileInfo[] files = new DirectoryInfo(UploadTempFolder).GetFiles();
+                foreach (var f in files)
                     if (f.LastAccessTime.AddMinutes(5) < DateTime.Now)
                     {
                         try

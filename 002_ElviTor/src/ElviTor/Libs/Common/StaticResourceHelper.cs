@@ -24,8 +24,8 @@ namespace ElviTor.Libs.Common
                 CommonFields.Icons = JsonConvert.DeserializeObject<Dictionary<string, string>>(File.ReadAllText(iconFile));
             }
             if (!Directory.Exists(basePath)) return;
-            string[] findexs = GetFiles(basePath, @".*?\.resx", true, false);
-            foreach (var file in findexs)
+            string[] resxFiles = GetFiles(basePath, @".*?\.resx", true, false);
+            foreach (var file in resxFiles)
             {
                 try
                 {
@@ -45,13 +45,12 @@ namespace ElviTor.Libs.Common
             try
             {
                 if (!Directory.Exists(basePath)) return new Dictionary<string, StaticFiles>();
-                string[] findexs = GetFiles(basePath, @".*?\.resx", true, false);
-                foreach (var file in findexs)
+                string[] resxFiles = GetFiles(basePath, @".*?\.resx", true, false);
+                foreach (var file in resxFiles)
                 {
                     try
                     {
-                        var data = GetFilesDtoDictionary(file);
-                        return data;
+                        return GetFilesDtoDictionary(file);
                     }
                     catch (Exception)
                     {
@@ -86,8 +85,7 @@ namespace ElviTor.Libs.Common
                         var text = reader.ReadToEnd().TrimEnd('\0');
                         using (MemoryStream ms = new MemoryStream(Encoding.UTF8.GetBytes(text)))
                         {
-                            var _var = (Dictionary<string, StaticFiles>)dataContractSerializer.ReadObject(ms);
-                            return _var;
+                            return (Dictionary<string, StaticFiles>)dataContractSerializer.ReadObject(ms);
                         }
                     }
                 }

@@ -117,16 +117,16 @@ namespace ElviTor.Libs.Common
         public static string GetFid(string str)
         {
             int p1 = str.IndexOf("[id=");
-            string text = "";
+            string id = "";
             if (p1 > -1)
             {
 
                 int p2 = str.IndexOf("]", p1);
                 // Returns the text in "name[id=xyz]" between "[id=" and the next "]". For that
                 // example it returns "xyz".
-                if (p2 > p1) text = str.Substring(p1 + 4, p2 - p1 - 4);
+                if (p2 > p1) id = str.Substring(p1 + 4, p2 - p1 - 4);
             }
-            return text;
+            return id;
         }
 
         public static string GetFname(string str)
@@ -234,8 +234,8 @@ namespace ElviTor.Libs.Common
             // Date parts are not zero-padded, so different times can produce the same digits. For
             // example, 1/12 and 11/2 both give "...112...". The counter suffix only separates
             // calls within one process.
-            string fileExt = DateTime.Now.Year.ToString() + DateTime.Now.Month.ToString() + DateTime.Now.Day.ToString() + DateTime.Now.Hour.ToString() + DateTime.Now.Minute.ToString() + DateTime.Now.Second.ToString() + DateTime.Now.Millisecond.ToString();
-            return fileExt + IncrementNum.ToString();
+            string timeStamp = DateTime.Now.Year.ToString() + DateTime.Now.Month.ToString() + DateTime.Now.Day.ToString() + DateTime.Now.Hour.ToString() + DateTime.Now.Minute.ToString() + DateTime.Now.Second.ToString() + DateTime.Now.Millisecond.ToString();
+            return timeStamp + IncrementNum.ToString();
         }
 
         public static int StringCount(string str, char charStr)
@@ -369,10 +369,10 @@ namespace ElviTor.Libs.Common
                 // F then F, so "FF". Any non-integer input ends up in the catch.
                 while (int.Parse(value) >= 16)
                 {
-                    int emdLength = int.Parse(value);
-                    NewValue = GetHexChar((emdLength % 16).ToString()) + NewValue;
-                    // emdLength / 16 is already integer division, so Floor changes nothing.
-                    value = Math.Floor(Convert.ToDouble(emdLength / 16)).ToString();
+                    int number = int.Parse(value);
+                    NewValue = GetHexChar((number % 16).ToString()) + NewValue;
+                    // number / 16 is already integer division, so Floor changes nothing.
+                    value = Math.Floor(Convert.ToDouble(number / 16)).ToString();
                 }
                 NewValue = GetHexChar(value) + NewValue;
             }
@@ -458,12 +458,12 @@ namespace ElviTor.Libs.Common
             if (str != "")
             {
                 // Picks one line at random. Blank lines inside the text can be chosen.
-                var u = str.Trim().Replace("\r", "").Split('\n');
-                int v = u.Length;
-                var w = new Random(Guid.NewGuid().GetHashCode());
+                var lines = str.Trim().Replace("\r", "").Split('\n');
+                int lineCount = lines.Length;
+                var random = new Random(Guid.NewGuid().GetHashCode());
 
-                int j = w.Next(0, v);
-                return u[j];
+                int index = random.Next(0, lineCount);
+                return lines[index];
             }
             return str;
         }
@@ -520,7 +520,7 @@ namespace ElviTor.Libs.Common
                 DateTime dt1 = new DateTime(1970, 1, 1);
                 DateTime dt2 = DateTime.UtcNow;
                 // Ticks are 100 ns, so dividing by 10,000,000 gives whole Unix seconds.
-                long counter = (dt2.Ticks - dt1.Ticks) / 10000000;
+                long counter = (dt2.Ticks - dt1.Ticks) / TimeSpan.TicksPerSecond;
                 return counter.ToString();
             }
             if (timeStr == "" && timeFormat == "") return "";
@@ -544,7 +544,7 @@ namespace ElviTor.Libs.Common
                 {
                     DateTime t1 = new DateTime(1970, 1, 1);
                     // Local or unspecified input is converted to UTC before taking Unix seconds.
-                    return ((Convert.ToDateTime(timeStr).ToUniversalTime().Ticks - t1.Ticks) / 10000000).ToString();
+                    return ((Convert.ToDateTime(timeStr).ToUniversalTime().Ticks - t1.Ticks) / TimeSpan.TicksPerSecond).ToString();
                 }
                 result = Convert.ToDateTime(timeStr).ToString(timeFormat, DateTimeFormatInfo.InvariantInfo);
                 if (hasEscape && result.LastIndexOf(" ") > -1)
@@ -753,8 +753,7 @@ namespace ElviTor.Libs.Common
                 int num = rand.Next(0, 10);
                 results.Append(num.ToString());
             }
-            string randStr = results.ToString();
-            return randStr;
+            return results.ToString();
         }
 
 
@@ -770,8 +769,7 @@ namespace ElviTor.Libs.Common
 
             jsInput = rv.ToString();
             rv = new StringBuilder();
-            var l = jsInput;
-            foreach (var ch in l)
+            foreach (var ch in jsInput)
             {
                 if (0x7f < ch)
                 {

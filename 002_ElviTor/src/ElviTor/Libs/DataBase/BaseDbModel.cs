@@ -56,16 +56,16 @@ namespace ElviTor.Libs.DataBase
             {
                 List<string> sortlist = new List<string>();
 
-                var arry = request.sort.Split(',');
-                foreach (var sort in arry)
+                var sortItems = request.sort.Split(',');
+                foreach (var sort in sortItems)
                 {
                     // Every hyphen is removed, not just a leading one, so "-create_time" becomes
                     // "create_time DESC", and a column whose name holds a hyphen can never be
                     // sorted.
-                    string? val = sort.Replace("-", "");
-                    if (CanOrder(val))
+                    string? column = sort.Replace("-", "");
+                    if (CanOrder(column))
                     {
-                        sortlist.Add(val + " " + (sort.StartsWith("-") ? "DESC" : "ASC"));
+                        sortlist.Add(column + " " + (sort.StartsWith("-") ? "DESC" : "ASC"));
                     }
                 }
                 if (sortlist.Count > 0)
@@ -171,39 +171,36 @@ namespace ElviTor.Libs.DataBase
                     // each name in fields, all joined by OR. With no fields this adds an empty
                     // group.
                     case "orlike":
-                        var filter1 = new ConditionalCollections();
-                        filter1.ConditionalList = new List<KeyValuePair<WhereType, ConditionalModel>>();
-                        foreach (var item in fields) filter1.ConditionalList.Add(new KeyValuePair<WhereType, ConditionalModel>(WhereType.Or, new ConditionalModel()
+                        var orLikeFilter = new ConditionalCollections();
+                        orLikeFilter.ConditionalList = new List<KeyValuePair<WhereType, ConditionalModel>>();
+                        foreach (var item in fields) orLikeFilter.ConditionalList.Add(new KeyValuePair<WhereType, ConditionalModel>(WhereType.Or, new ConditionalModel()
                         {
                             FieldName = item ?? "",
                             ConditionalType = ConditionalType.Like,
                             FieldValue = value ?? ""
                         }));
-                        return filter1;
+                        return orLikeFilter;
                     default:
                         // An unknown prefix means the hyphen was part of the data, such as a date
                         // "2020-01-01", so the value is rebuilt whole and compared for equality.
                         value = string.Join("-", valueArry);
                         break;
                 }
-                ConditionalModel model = new ConditionalModel()
+                return new ConditionalModel()
                 {
                     ConditionalType = type.Value,
                     FieldName = column,
                     FieldValue = value,
                 };
-                return model;
             }
             else
             {
-                ConditionalType? type = ConditionalType.Equal;
-                ConditionalModel model = new ConditionalModel()
+                return new ConditionalModel()
                 {
-                    ConditionalType = type.Value,
+                    ConditionalType = ConditionalType.Equal,
                     FieldName = column,
                     FieldValue = value,
                 };
-                return model;
             }
 
         }

@@ -30,13 +30,13 @@ namespace ElviTor.Libs.DataBase
                     List<string?>? fields = new List<string?>();
                     if (!string.IsNullOrEmpty(value))
                     {
-                        var attrArry = property.GetCustomAttributes(true);
+                        var attributes = property.GetCustomAttributes(true);
 
-                        foreach (var obj1 in attrArry)
+                        foreach (var attribute in attributes)
                         {
                             // NoQuery clears the value and ends the loop, so no later attribute
                             // prefixes it and the property is left out.
-                            if (obj1 is NoQueryAttribute)
+                            if (attribute is NoQueryAttribute)
                             {
                                 value = "";
                                 break;
@@ -45,11 +45,11 @@ namespace ElviTor.Libs.DataBase
                             {
                                 // A prefix is added only when missing, so a caller who already
                                 // sent "like-x" is not double-prefixed.
-                                if (obj1 is LikeAttribute && !value.StartsWith("like-")) value = "like-" + value;
-                                if (obj1 is InAttribute && !value.StartsWith("in-")) value = "in-" + value;
-                                if (obj1 is OrLikeAttribute) fields = (obj1 as OrLikeAttribute).Fields;
-                                if (obj1 is OrLikeAttribute && !value.StartsWith("orlike-")) value = "orlike-" + value;
-                                if (obj1 is OrEqAttribute && !value.StartsWith("oreq-")) value = "oreq-" + value;
+                                if (attribute is LikeAttribute && !value.StartsWith("like-")) value = "like-" + value;
+                                if (attribute is InAttribute && !value.StartsWith("in-")) value = "in-" + value;
+                                if (attribute is OrLikeAttribute) fields = (attribute as OrLikeAttribute).Fields;
+                                if (attribute is OrLikeAttribute && !value.StartsWith("orlike-")) value = "orlike-" + value;
+                                if (attribute is OrEqAttribute && !value.StartsWith("oreq-")) value = "oreq-" + value;
                             }
                         }
                     }

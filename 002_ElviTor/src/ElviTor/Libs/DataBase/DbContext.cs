@@ -53,9 +53,8 @@ namespace ElviTor.Libs.DataBase
             var query = queryModle.GetPageListQuery<T>(request, Db.Queryable<T>());
             // The page is fetched together with the total count of rows matching the filter,
             // ignoring paging.
-            var query1 = query.ToPageList(request.page, request.size, ref totalCount);
-            PageList<T> pageList = new PageList<T>(request.page, request.size) { list = query1, total = totalCount };
-            return pageList;
+            var rows = query.ToPageList(request.page, request.size, ref totalCount);
+            return new PageList<T>(request.page, request.size) { list = rows, total = totalCount };
         }
 
         public PageList<TS> ToMapPageList<TS>(BasePageListRequest request, IMapper mapper)
@@ -63,11 +62,10 @@ namespace ElviTor.Libs.DataBase
             int totalCount = 0;
             var queryModle = new T();
             var query = queryModle.GetPageListQuery<T>(request, Db.Queryable<T>());
-            var query1 = query.ToPageList(request.page, request.size, ref totalCount);
+            var rows = query.ToPageList(request.page, request.size, ref totalCount);
 
-            var data = query1.Select(u => mapper.Map<TS>(u)).ToList();
-            PageList<TS> pageList = new PageList<TS>(request.page, request.size) { list = data, total = totalCount };
-            return pageList;
+            var data = rows.Select(u => mapper.Map<TS>(u)).ToList();
+            return new PageList<TS>(request.page, request.size) { list = data, total = totalCount };
         }
 
 
@@ -80,12 +78,12 @@ namespace ElviTor.Libs.DataBase
         {
             int totalCount = 0;
 
-            var query1 = new List<T>();
+            var rows = new List<T>();
             try
             {
                 var queryModle = new T();
                 var query = queryModle.GetPageListQuery<T>(request, Db.Queryable<T>());
-                query1 = query.ToPageList(request.page, request.size, ref totalCount);
+                rows = query.ToPageList(request.page, request.size, ref totalCount);
             }
             catch (Exception ex)
             {
@@ -94,7 +92,7 @@ namespace ElviTor.Libs.DataBase
                 return new BaseResult<PageList<T>>() { state = false, message = ex.Message };
             }
 
-            PageList<T> pageList = new PageList<T>(request.page, request.size) { list = query1, total = totalCount, size = request.size, page = request.page };
+            PageList<T> pageList = new PageList<T>(request.page, request.size) { list = rows, total = totalCount, size = request.size, page = request.page };
             return new BaseResult<PageList<T>>() { data = pageList };
         }
 
