@@ -69,7 +69,7 @@ namespace ElviTor.Component
                     result = func?.Invoke(config);
                     // Replace swaps every occurrence of this text, so a repeated reference is
                     // resolved once and its later matches find nothing left to replace.
-                    source = source.Replace(match.Value.ToString(), result?.ToString() ?? string.Empty);
+                    source = source.Replace(match.Value, result?.ToString() ?? string.Empty);
                     // The config carries the text as it stands after this replacement, not the
                     // resolved value alone.
                     config.value = source;
@@ -120,7 +120,7 @@ namespace ElviTor.Component
                     // which blanks it.
                     if (result != null)
                     {
-                        source = source.Replace(match.Value.ToString(), result.ToString());
+                        source = source.Replace(match.Value, result.ToString());
                     }
                     config.value = source;
                 }
@@ -370,11 +370,11 @@ namespace ElviTor.Component
         {
             try
             {
-                var text = ToGetObject(component);
+                var obj = ToGetObject(component);
                 // Template text is read as JSON and other values are round-tripped through JSON, as
                 // a list of numbers; each is truncated and its low byte kept, so 3.9 gives 3 and
                 // 257 gives 1.
-                var list = JsonConvert.DeserializeObject<List<double>>(text is string ? (string)text : JsonConvert.SerializeObject(text));
+                var list = JsonConvert.DeserializeObject<List<double>>(obj is string ? (string)obj : JsonConvert.SerializeObject(obj));
                 // Any failure, including input that is not a number list, returns null.
                 if (list == null) { return null; }
                 byte[] arr = new byte[list.Count];
@@ -401,20 +401,20 @@ namespace ElviTor.Component
             List<string> list = new List<string>();
             try
             {
-                var text = ToGetObject(component);
-                if (text is string)
+                var obj = ToGetObject(component);
+                if (obj is string)
                 {
-                    list = JsonConvert.DeserializeObject<List<string>>((string)text);
+                    list = JsonConvert.DeserializeObject<List<string>>((string)obj);
                 }
                 else
                 {
-                    if (text is List<string>)
+                    if (obj is List<string>)
                     {
-                        list = text as List<string>;
+                        list = obj as List<string>;
                     }
                     else
                     {
-                        list = JsonConvert.DeserializeObject<List<string>>(JsonConvert.SerializeObject(text));
+                        list = JsonConvert.DeserializeObject<List<string>>(JsonConvert.SerializeObject(obj));
                     }
                 }
             }
@@ -435,21 +435,20 @@ namespace ElviTor.Component
             DateTime dateTime = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1)); // 当地时区
             try
             {
-                var text = ToGetObject(component);
-                if (text is string)
+                var obj = ToGetObject(component);
+                if (obj is string)
                 {
-                    dateTime = DateTime.Parse((string)text);
+                    dateTime = DateTime.Parse((string)obj);
                 }
-                else if (text is DateTime)
+                else if (obj is DateTime)
                 {
-                    DateTime startDtime = (DateTime)text;
-                    dateTime = TimeZone.CurrentTimeZone.ToLocalTime(startDtime);
+                    dateTime = TimeZone.CurrentTimeZone.ToLocalTime((DateTime)obj);
                 }
                 else
                 {
                     // Other values are taken as a Jint date; a non-Jint value fails the cast and
                     // the fallback is kept.
-                    var dateinstance = ((Jint.Native.JsValue)text).AsDate();
+                    var dateinstance = ((Jint.Native.JsValue)obj).AsDate();
                     // Jint dates hold milliseconds since the epoch, so 86400000 gives the local
                     // form of 1970-01-02.
                     dateTime = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1)).AddMilliseconds(dateinstance.PrimitiveValue);
@@ -471,20 +470,20 @@ namespace ElviTor.Component
             DataTable table = null;
             try
             {
-                var text = ToGetObject(component);
-                if (text is string)
+                var obj = ToGetObject(component);
+                if (obj is string)
                 {
-                    table = JsonConvert.DeserializeObject<DataTable>((string)text);
+                    table = JsonConvert.DeserializeObject<DataTable>((string)obj);
                 }
                 else
                 {
-                    if (text is DataTable)
+                    if (obj is DataTable)
                     {
-                        table = text as DataTable;
+                        table = obj as DataTable;
                     }
                     else
                     {
-                        table = JsonConvert.DeserializeObject<DataTable>(JsonConvert.SerializeObject(text));
+                        table = JsonConvert.DeserializeObject<DataTable>(JsonConvert.SerializeObject(obj));
                     }
                 }
             }
@@ -500,30 +499,30 @@ namespace ElviTor.Component
         /// <returns></returns>
         public Dictionary<string, object> ToGetDictionary(ElviTor.Component.IComponents.BaseComponent component)
         {
-            Dictionary<string, object> table = null;
+            Dictionary<string, object> dictionary = null;
             try
             {
-                var text = ToGetObject(component);
-                if (text is string)
+                var obj = ToGetObject(component);
+                if (obj is string)
                 {
-                    table = JsonConvert.DeserializeObject<Dictionary<string, object>>((string)text);
+                    dictionary = JsonConvert.DeserializeObject<Dictionary<string, object>>((string)obj);
                 }
                 else
                 {
-                    if (text is Dictionary<string, object>)
+                    if (obj is Dictionary<string, object>)
                     {
-                        table = text as Dictionary<string, object>;
+                        dictionary = obj as Dictionary<string, object>;
                     }
                     else
                     {
-                        table = JsonConvert.DeserializeObject<Dictionary<string, object>>(JsonConvert.SerializeObject(text));
+                        dictionary = JsonConvert.DeserializeObject<Dictionary<string, object>>(JsonConvert.SerializeObject(obj));
                     }
                 }
             }
             catch
             {
             }
-            return table;
+            return dictionary;
         }
 
         /// <summary>
@@ -532,30 +531,30 @@ namespace ElviTor.Component
         /// <returns></returns>
         public List<object> ToGetListObject(ElviTor.Component.IComponents.BaseComponent component)
         {
-            List<object> table = null;
+            List<object> list = null;
             try
             {
-                var text = ToGetObject(component);
-                if (text is string)
+                var obj = ToGetObject(component);
+                if (obj is string)
                 {
-                    table = JsonConvert.DeserializeObject<List<object>>((string)text);
+                    list = JsonConvert.DeserializeObject<List<object>>((string)obj);
                 }
                 else
                 {
-                    if (text is List<object>)
+                    if (obj is List<object>)
                     {
-                        table = text as List<object>;
+                        list = obj as List<object>;
                     }
                     else
                     {
-                        table = JsonConvert.DeserializeObject<List<object>>(JsonConvert.SerializeObject(text));
+                        list = JsonConvert.DeserializeObject<List<object>>(JsonConvert.SerializeObject(obj));
                     }
                 }
             }
             catch
             {
             }
-            return table;
+            return list;
         }
 
         /// <summary>

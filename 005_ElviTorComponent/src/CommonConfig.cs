@@ -159,7 +159,7 @@ namespace ElviTor.Component
             else
             {
                 /// 需要验证表达式 ， # 表达式 ， ？ = 泛型表达式
-                object _val = null;
+                object conditionResult = null;
                 // otype is null when vType does not name a known variable type; it decides below
                 // whether a default value can be built.
                 var otype = baseManager.Vars.GetVarType(vType);
@@ -167,17 +167,17 @@ namespace ElviTor.Component
                 {
                     // For a string target type, a string or null result is returned unchanged; any
                     // non-string result is returned directly whatever the target type.
-                    _val = this.value.ToExecuteCondition(baseManager, identify).ToObject();
+                    conditionResult = this.value.ToExecuteCondition(baseManager, identify).ToObject();
                     if (vType == "System.String")
                     {
-                        if (_val is string || _val == null)
+                        if (conditionResult is string || conditionResult == null)
                         {
-                            return _val;
+                            return conditionResult;
                         }
                     }
-                    if (!(_val is string))
+                    if (!(conditionResult is string))
                     {/// 如果表达式内不是字符串类型，可以直接赋值
-                        return _val;
+                        return conditionResult;
                     }
                 }
                 else if(string.IsNullOrEmpty(this.value)&&!string.IsNullOrEmpty(this.Value)&&otype!=null)
@@ -185,9 +185,9 @@ namespace ElviTor.Component
                     return VarsManager.CreateVarDefaultValue(this.vType, this.Value);
                 }
                         ///基础类型 默认可以赋值
-                if(otype!=null|| _val is string)
+                if(otype!=null|| conditionResult is string)
                 {
-                    return VarsManager.CreateVarDefaultValue(this.vType, (_val ?? string.Empty).ToString());
+                    return VarsManager.CreateVarDefaultValue(this.vType, (conditionResult ?? string.Empty).ToString());
 
                 }
                 // Reached only when the type is unknown and no usable expression result exists,

@@ -15,8 +15,7 @@ namespace ElviTor.Component
             var config = GetElementConfig(key);
             if (!string.IsNullOrEmpty(config))
             {
-                var result = JsonConvert.DeserializeObject<T>(config);
-                return result;
+                return JsonConvert.DeserializeObject<T>(config);
             }
             return default(T);
         }

@@ -21,21 +21,21 @@ namespace ElviTor.Component
         {
 
             ///Filter:验证必填项是否存在
-            var nexistsKeys = BaseValidator.Where(t => t.Value.Required).Select(t => t.Key).ToList();
-            foreach (var item in nexistsKeys)
+            var requiredKeys = BaseValidator.Where(t => t.Value.Required).Select(t => t.Key).ToList();
+            foreach (var item in requiredKeys)
             {
                 // Only Required checks key presence; a present key with a null value is handled by
                 // NotNull below.
                 if (!config.ContainsKey(item))
                 {
-                    var exception = "必须字段：" + item + "不存在！";
+                    var message = "必须字段：" + item + "不存在！";
                     if (errors != null)
                     {
-                        errors.Add(exception);
+                        errors.Add(message);
                     }
                     else
                     {
-                        throw new ValidatorException(exception);
+                        throw new ValidatorException(message);
                     }
                 }
             }
@@ -51,14 +51,14 @@ namespace ElviTor.Component
                     {
                         if (validator.NotNull)
                         {
-                            var exception = "字段：[" + PropertyName + "." + key + "]不可为空！";
+                            var message = "字段：[" + PropertyName + "." + key + "]不可为空！";
                             if (errors != null)
                             {
-                                errors.Add(exception);
+                                errors.Add(message);
                             }
                             else
                             {
-                                throw new ValidatorException(exception);
+                                throw new ValidatorException(message);
                             }
                         }
                     }
@@ -83,14 +83,14 @@ namespace ElviTor.Component
                         /// Filter:过滤掉数据类型不规范类型的验证
                         if (val > validator.MaxValue || val < validator.MinValue)
                         {
-                            var exception = string.Format("字段：[{0}.{1}]，值：[{2}]不在规定范围[{3}~{4}]内！", PropertyName, key, val, validator.MinValue, validator.MaxValue);
+                            var message = string.Format("字段：[{0}.{1}]，值：[{2}]不在规定范围[{3}~{4}]内！", PropertyName, key, val, validator.MinValue, validator.MaxValue);
                             if (errors != null)
                             {
-                                errors.Add(exception);
+                                errors.Add(message);
                             }
                             else
                             {
-                                throw new ValidatorException(exception);
+                                throw new ValidatorException(message);
                             }
                         }
                     }
@@ -102,14 +102,14 @@ namespace ElviTor.Component
                         /// Filter:选项验证和是否空验证
                         if (validator.NotNull && string.IsNullOrEmpty(val))
                         {
-                            var exception = "字段：[" + PropertyName + "." + key + "]不可为空！";
+                            var message = "字段：[" + PropertyName + "." + key + "]不可为空！";
                             if (errors != null)
                             {
-                                errors.Add(exception);
+                                errors.Add(message);
                             }
                             else
                             {
-                                throw new ValidatorException(exception);
+                                throw new ValidatorException(message);
                             }
                         }
                         /// 过滤掉字符串类型的其他验证
@@ -120,18 +120,18 @@ namespace ElviTor.Component
                             {
                                 // In multi-select mode each part is checked on its own; for
                                 // example with options a|b, input a|c reports c only.
-                                foreach (var itt in val.Split('|'))
+                                foreach (var part in val.Split('|'))
                                 {
-                                    if (!select.Contains(itt))
+                                    if (!select.Contains(part))
                                     {
-                                        var exception = "字段:[" + PropertyName + "." + key + "]，输入：[" + itt + "] 为不允许的输入！允许值：[" + validator.SelectList + "]";
+                                        var message = "字段:[" + PropertyName + "." + key + "]，输入：[" + part + "] 为不允许的输入！允许值：[" + validator.SelectList + "]";
                                         if (errors != null)
                                         {
-                                            errors.Add(exception);
+                                            errors.Add(message);
                                         }
                                         else
                                         {
-                                            throw new ValidatorException(exception);
+                                            throw new ValidatorException(message);
                                         }
                                     }
                                 }
@@ -139,14 +139,14 @@ namespace ElviTor.Component
                             }
                             else if (!select.Contains(val))
                             {
-                                var exception = "字段:[" + PropertyName + "." + key + "]，输入：[" + val + "] 为不允许的输入！允许值：[" + validator.SelectList + "]";
+                                var message = "字段:[" + PropertyName + "." + key + "]，输入：[" + val + "] 为不允许的输入！允许值：[" + validator.SelectList + "]";
                                 if (errors != null)
                                 {
-                                    errors.Add(exception);
+                                    errors.Add(message);
                                 }
                                 else
                                 {
-                                    throw new ValidatorException(exception);
+                                    throw new ValidatorException(message);
                                 }
                             }
                         }
@@ -175,7 +175,7 @@ namespace ElviTor.Component
         /// Defaults are the Int32 limits, so integer fields without explicit bounds are limited to
         /// that range.
         /// </summary>
-        public long MinValue { get; set; } = -2147483648;
-        public long MaxValue { get; set; } = 2147483647;
+        public long MinValue { get; set; } = int.MinValue;
+        public long MaxValue { get; set; } = int.MaxValue;
     }
 }

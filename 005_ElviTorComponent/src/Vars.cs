@@ -116,13 +116,13 @@ public class Vars
 
     public JToken ToJson()
     {
-        JObject jO = new();
-        jO.Add(new JProperty("vars", JObject.FromObject(FlowVar)));
-        jO.Add(new JProperty("vars_configs", JArray.FromObject(FlowVarConfigs)));
-        jO.Add(new JProperty("complex_vars", JObject.FromObject(ComplexVars)));
-        jO.Add(new JProperty("complex_args", JObject.FromObject(ComplexArgs)));
+        JObject json = new();
+        json.Add(new JProperty("vars", JObject.FromObject(FlowVar)));
+        json.Add(new JProperty("vars_configs", JArray.FromObject(FlowVarConfigs)));
+        json.Add(new JProperty("complex_vars", JObject.FromObject(ComplexVars)));
+        json.Add(new JProperty("complex_args", JObject.FromObject(ComplexArgs)));
 
-        return JToken.FromObject(jO);
+        return JToken.FromObject(json);
     }
 
     public Vars DeepClone()
@@ -146,9 +146,9 @@ public class Vars
             Directory.CreateDirectory(directory);
         }
 
-        VarPersistenceConfig v = new();
-        v.is_complex = complex_id > 0;
-        v.export_time = DateTime.Now;
+        VarPersistenceConfig varPersistenceConfig = new();
+        varPersistenceConfig.is_complex = complex_id > 0;
+        varPersistenceConfig.export_time = DateTime.Now;
 
         Dictionary<string, dynamic> vars = new();
         if (complex_id == 0)
@@ -190,10 +190,10 @@ public class Vars
                 var_config!.Value = JsonConvert.SerializeObject(item.Value);
             }
 
-            v.vars.Add(item.Key, var_config);
+            varPersistenceConfig.vars.Add(item.Key, var_config);
         }
 
-        var json = JsonConvert.SerializeObject(v);
+        var json = JsonConvert.SerializeObject(varPersistenceConfig);
 
 
         var bytes = System.Text.Encoding.UTF8.GetBytes(json);
@@ -214,10 +214,10 @@ public class Vars
         var json = System.Text.Encoding.UTF8.GetString(File.ReadAllBytes(path));
 
 
-        VarPersistenceConfig? var = null;
+        VarPersistenceConfig? varPersistenceConfig = null;
         try
         {
-            var = JsonConvert.DeserializeObject<VarPersistenceConfig>(json);
+            varPersistenceConfig = JsonConvert.DeserializeObject<VarPersistenceConfig>(json);
         }
         catch
         {
@@ -227,9 +227,9 @@ public class Vars
 
         // The entry under name, or the first one for "*", is converted and returned; complex_id
         // does not affect the import, and a file without that entry returns null.
-        foreach (var k in var.vars)
+        foreach (var item in varPersistenceConfig.vars)
         {
-            if (name == "*" || k.Key == name) return CreateVarDefaultValue(k.Value.vType, k.Value.Value);
+            if (name == "*" || item.Key == name) return CreateVarDefaultValue(item.Value.vType, item.Value.Value);
         }
 
         return null;
@@ -280,7 +280,7 @@ public class Vars
             }
         }
 
-        object? op = null;
+        object? result = null;
 
         try
         {
@@ -291,29 +291,29 @@ public class Vars
 
             //C#中的一个方法，它的作用是从给定的数据类型名称(字符串)获取对应的 System.Type 对象。
             var type = GetComponentsVarTypeFunc?.Invoke(vType);
-            // When the type lookup is unset or cannot resolve vType, op stays null, so unknown
+            // When the type lookup is unset or cannot resolve vType, result stays null, so unknown
             // types produce a null value rather than an error.
             if (type != null)
             {
                 if (string.IsNullOrEmpty(value))
                 {
-                    op = Activator.CreateInstance(type);
+                    result = Activator.CreateInstance(type);
 
                     // Activator.CreateInstance on DateTime yields DateTime.MinValue; it is
                     // replaced with 1970-01-01 so an empty date value becomes a usable date.
-                    if (op is DateTime)
+                    if (result is DateTime)
                     {
-                        DateTime date = (DateTime)op;
+                        DateTime date = (DateTime)result;
                         if (date == DateTime.MinValue)
                         {
                             //datetime至少为1970年
-                            op = new DateTime(1970, 1, 1);
+                            result = new DateTime(1970, 1, 1);
                         }
                     }
                 }
                 else
                 {
-                    op = JsonConvert.DeserializeObject(value, type);
+                    result = JsonConvert.DeserializeObject(value, type);
                 }
             }
         }
@@ -322,7 +322,7 @@ public class Vars
             Logger.Error("Create var " + vType + " default value " + value + " error:" + exception.Message);
         }
 
-        return op;
+        return result;
     }
 
     public static object? CreateVarDefaultValue(string vType, InputType value)
@@ -437,16 +437,16 @@ public class Vars
             Dictionary<string, object> vars = ComplexVars[flow_id.ToString()];
             if (!vars.ContainsKey(var_name)) return;
 
-            var start = vars[var_name];
+            var old = vars[var_name];
             // The existing value and the new value are round-tripped through JSON, so both must
             // serialize to JSON arrays; the incoming items are placed first and the existing ones
             // appended after them. For example, an existing [1,2] plus a new [3] becomes [3,1,2].
-            dynamic? ori = JsonConvert.DeserializeObject<JToken>(JsonConvert.SerializeObject(start));
+            dynamic? ori = JsonConvert.DeserializeObject<JToken>(JsonConvert.SerializeObject(old));
             var ls = JsonConvert.DeserializeObject<List<object>>(JsonConvert.SerializeObject(value));
             ls!.AddRange(ori);
             // The notification passes the previous value as the old value and the added value as
             // the new value, and it runs before the dictionary entry is replaced.
-            VarChangeAct?.Invoke(flow_id, var_name, start, value, "");
+            VarChangeAct?.Invoke(flow_id, var_name, old, value, "");
             vars[var_name] = ls;
         }
     }
@@ -471,14 +471,14 @@ public class Vars
     {
         get
         {
-            Dictionary<string, string> e = [];
+            Dictionary<string, string> env = [];
 
             foreach (dynamic de in Environment.GetEnvironmentVariables())
             {
                 // Environment variable names are unique, so Add cannot collide here; special
                 // folders use TryAdd because several enum names share the same value and may also
                 // clash with variable names.
-                e.Add(de.Key, de.Value);
+                env.Add(de.Key, de.Value);
             }
 
             //添加特殊文件夹
@@ -488,7 +488,7 @@ public class Vars
                 try
                 {
                     var folder = Environment.GetFolderPath((Environment.SpecialFolder)f);
-                    e.TryAdd(f.ToString(), folder);
+                    env.TryAdd(f.ToString(), folder);
                 }
                 catch (Exception exception)
                 {
@@ -496,9 +496,9 @@ public class Vars
                 }
             }
 
-            e.TryAdd("ElviTorRoot",Directory.GetCurrentDirectory());
+            env.TryAdd("ElviTorRoot",Directory.GetCurrentDirectory());
 
-            return e;
+            return env;
         }
         set => _env = value;
     }

@@ -130,10 +130,10 @@ namespace ElviTor.Component
             if (identify.ComplexWebFlowId > 0 && !isForceFlowVars)
             {
                 var post_key = identify.ComplexWebFlowId.ToString();
-                if (ComplexArgConfigs.ContainsKey((identify.ComplexWebFlowId).ToString()) && !isForceFlowVars)
+                if (ComplexArgConfigs.ContainsKey(identify.ComplexWebFlowId.ToString()) && !isForceFlowVars)
                 {
-                    var CurrentComplexArgConfigs = ComplexArgConfigs.ContainsKey(post_key) ? ComplexArgConfigs[post_key] : new ConcurrentDictionary<string, ArgValueConfig>();
-                    if (CurrentComplexArgConfigs.Count > 0)
+                    var currentComplexArgConfigs = ComplexArgConfigs.ContainsKey(post_key) ? ComplexArgConfigs[post_key] : new ConcurrentDictionary<string, ArgValueConfig>();
+                    if (currentComplexArgConfigs.Count > 0)
                     {
                         foreach (var item in this.Vars)
                         {
@@ -144,28 +144,28 @@ namespace ElviTor.Component
                             vars.TryAdd(item.Key, item.Value);
                         }
                         ConcurrentDictionary<string, object> argValues = new ConcurrentDictionary<string, object>();
-                        foreach (var item in CurrentComplexArgConfigs)
+                        foreach (var item in currentComplexArgConfigs)
                         {
                             // Each ArgValueConfig is round-tripped through JSON to get a fresh
                             // copy, so ToCombine works on an instance separate from the one stored
                             // in ComplexArgConfigs.
                             var fromArgConfig = JsonConvert.DeserializeObject<ArgValueConfig>(JsonConvert.SerializeObject(item.Value));
-                            var valVal = fromArgConfig.ToCombine(baseManager, identify);
-                            argValues.TryAdd(item.Key, valVal);
+                            var argValue = fromArgConfig.ToCombine(baseManager, identify);
+                            argValues.TryAdd(item.Key, argValue);
                         }
                         // The argument values are recomputed on every call and replace any
                         // previous set for this compound id, so ARG always reflects the latest
                         // combine result.
-                        ComplexArgs.AddOrUpdate(identify.ComplexWebFlowId.ToString(), argValues, (string k, ConcurrentDictionary<string, object> v) => { return v = argValues; });
+                        ComplexArgs.AddOrUpdate(identify.ComplexWebFlowId.ToString(), argValues, (k, v) => argValues);
 
                         vars.ARG = ComplexArgs.ContainsKey(identify.ComplexWebFlowId.ToString()) ? ComplexArgs[identify.ComplexWebFlowId.ToString()] : new ConcurrentDictionary<string, object>();
                         vars.TryAdd("ARG", vars.ARG);
                     }
                 }
-                var FlowVars = ComplexVars.ContainsKey(post_key) ? ComplexVars[post_key] : new ConcurrentDictionary<string, object>();
+                var complexVars = ComplexVars.ContainsKey(post_key) ? ComplexVars[post_key] : new ConcurrentDictionary<string, object>();
                 // Compound variables overwrite entries already copied from Vars and Objects, so a
                 // compound variable shadows a global one with the same name.
-                foreach (var item in FlowVars)
+                foreach (var item in complexVars)
                 {
                     if (vars.ContainsKey(item.Key))
                     {
@@ -262,9 +262,9 @@ namespace ElviTor.Component
         /// </summary>
         public void SetVar(string key, object value, int complex_id = 0)
         {
-            if (complex_id > 0 && ComplexVars.ContainsKey((complex_id).ToString()))
+            if (complex_id > 0 && ComplexVars.ContainsKey(complex_id.ToString()))
             {
-                var dic = ComplexVars[(complex_id).ToString()];
+                var dic = ComplexVars[complex_id.ToString()];
                 if (dic.ContainsKey(key))
                 {
                     var old = dic[key];
@@ -335,9 +335,9 @@ namespace ElviTor.Component
         /// </summary>
         public object GetComplexVarValue(int complex_id, string var_name)
         {
-            if (ComplexVars.ContainsKey((complex_id).ToString()))
+            if (ComplexVars.ContainsKey(complex_id.ToString()))
             {
-                var dic = ComplexVars[(complex_id).ToString()];
+                var dic = ComplexVars[complex_id.ToString()];
                 if (dic.ContainsKey(var_name))
                 {
                     return dic[var_name];
@@ -375,7 +375,7 @@ namespace ElviTor.Component
             {
                 // Throws KeyNotFoundException when no compound variables are loaded for
                 // complex_id.
-                dic = this.ComplexVars[(complex_id).ToString()].ToDictionary(k => k.Key, v => v.Value);
+                dic = this.ComplexVars[complex_id.ToString()].ToDictionary(k => k.Key, v => v.Value);
             }
             if (name != "*")
             {
@@ -449,8 +449,7 @@ namespace ElviTor.Component
             {
                 if (value.Contains("T") || value.Contains("#"))
                 {
-                    InputType inputType = JsonConvert.DeserializeObject<InputType>(value);
-                    return inputType;
+                    return JsonConvert.DeserializeObject<InputType>(value);
                 }
             }
             object? result = null;
@@ -517,9 +516,9 @@ namespace ElviTor.Component
             // string for unknown names rather than falling back to the global configs.
             if (identify.ComplexWebFlowId > 0)
             {
-                if (ComplexVarConfigs.ContainsKey((identify.ComplexWebFlowId).ToString()))
+                if (ComplexVarConfigs.ContainsKey(identify.ComplexWebFlowId.ToString()))
                 {
-                    vType = ComplexVarConfigs[(identify.ComplexWebFlowId).ToString()]?.Where(u => u.Name == varName)?.FirstOrDefault()?.vType ?? string.Empty;
+                    vType = ComplexVarConfigs[identify.ComplexWebFlowId.ToString()]?.Where(u => u.Name == varName)?.FirstOrDefault()?.vType ?? string.Empty;
                     return vType;
                 }
             }

@@ -30,18 +30,18 @@ namespace ElviTor.Component.Common
 
                 // Every assembly loaded in the current domain is offered as a reference, so user
                 // code can use any type the host already has loaded.
-                var objs = AppDomain.CurrentDomain.GetAssemblies();
-                var mrs = new List<MetadataReference>();
-                foreach (Assembly _assembly in objs)
+                var assemblies = AppDomain.CurrentDomain.GetAssemblies();
+                var references = new List<MetadataReference>();
+                foreach (Assembly assembly in assemblies)
                 {
                     try
                     {
                         // Assemblies with no file location (dynamic or in-memory ones) make this
                         // call throw; they are skipped and their types are not visible to the
                         // compiled code.
-                        mrs.Add(MetadataReference.CreateFromFile(_assembly.Location));
+                        references.Add(MetadataReference.CreateFromFile(assembly.Location));
                     }
-                    catch (Exception dome)
+                    catch (Exception)
                     {
 
                     }
@@ -49,7 +49,7 @@ namespace ElviTor.Component.Common
                 var compilation = CSharpCompilation.Create(assemblyName)
                     .AddSyntaxTrees(tree)
                     .WithOptions(new CSharpCompilationOptions(OutputKind.DynamicallyLinkedLibrary))
-                    .AddReferences(mrs);
+                    .AddReferences(references);
 
                 using var ms = new MemoryStream();
 
@@ -123,9 +123,7 @@ namespace ElviTor.Component.Common
                     .WithEmitDebugInformation(false)
                     .WithWarningLevel(4);
 
-                string code = Code;
-
-                var state = CSharpScript.RunAsync(code, options).Result;
+                var state = CSharpScript.RunAsync(Code, options).Result;
                 error = "";
                 return state.ReturnValue;
             }
@@ -143,7 +141,7 @@ namespace ElviTor.Component.Common
         /// </summary>
         public static object? Run(string Code)
         {
-            return Run(Code, out var er);
+            return Run(Code, out _);
         }
     }
 }

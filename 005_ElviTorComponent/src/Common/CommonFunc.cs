@@ -31,13 +31,13 @@ namespace ElviTor.Component.Common
             {
                 int index = fullName.IndexOf(match.Value);
                 string rootTypeName = fullName.Substring(0, index);
-                List<string> argsTypnames = new List<string>();
-                foreach (Type args in type.GenericTypeArguments)
+                List<string> argTypeNames = new List<string>();
+                foreach (Type argType in type.GenericTypeArguments)
                 {
-                    argsTypnames.Add(ReadTypeName(args));
+                    argTypeNames.Add(ReadTypeName(argType));
                 }
 
-                return $"{rootTypeName}<{string.Join(",", argsTypnames)}>";
+                return $"{rootTypeName}<{string.Join(",", argTypeNames)}>";
             }
             return type.FullName;
         }

@@ -73,15 +73,15 @@ namespace ElviTor.Component.Common
         /// </summary>
         public static string ToMustacheCombine(this string input, IdConfig id, Vars vars)
         {
-            string input2 = string.Empty;
+            string output = string.Empty;
             try
             {
                 if (!(input.Contains("{{") && input.Contains("}}")))
                 {
                     return input;
                 }
-                input2 = input;
-                var vars2 = vars;
+                output = input;
+                var renderVars = vars;
                 if (NotKeywordRegex.Matches(input).Count > 0)
                 {
                     var field = NotKeywordRegex.Match(input).Result("$1");
@@ -101,10 +101,10 @@ namespace ElviTor.Component.Common
                 // FlowVar.
                 if (id.ComplexWebFlowId > 0)
                 {
-                    var matches2 = StaticKeywordRegex.Matches(input);
-                    if (matches2.Count > 0)
+                    var staticMatches = StaticKeywordRegex.Matches(input);
+                    if (staticMatches.Count > 0)
                     {
-                        foreach (Match item in matches2)
+                        foreach (Match item in staticMatches)
                         {
                             string value = item.Value.Replace("STATIC.", "").Replace("{{", "").Replace("}}", "").Trim();
                             input = input.Replace(item.Value, "{{FlowVar." + value + "}}");
@@ -113,10 +113,10 @@ namespace ElviTor.Component.Common
                     // The prefix is stripped first so that tags written with it match the
                     // bare-name regex and are not prefixed twice.
                     input = input.Replace("CurrentComplexVar.", "");
-                    var matches3 = NotKeywordRegex.Matches(input);
-                    if (matches3.Count > 0)
+                    var nameMatches = NotKeywordRegex.Matches(input);
+                    if (nameMatches.Count > 0)
                     {
-                        foreach (Match item in matches3)
+                        foreach (Match item in nameMatches)
                         {
                             string value = item.Value.Replace("{{", "").Replace("}}", "").Trim();
                             input = input.Replace(item.Value, "{{CurrentComplexVar." + value + "}}");
@@ -124,29 +124,29 @@ namespace ElviTor.Component.Common
                     }
                     // Rendering works on a deep copy, so setting static, CurrentComplexVar and
                     // item does not change the caller's variables.
-                    vars2 = vars.DeepClone();
+                    renderVars = vars.DeepClone();
                     if (vars.FlowVarConfigs.Count > 0)
                     {
                         // Only flow variables whose AccessType is STATIC, compared without regard
                         // to case, are exposed under static.
                         List<string> staticVars = vars.FlowVarConfigs.Where((VarConfig u) => u.AccessType.ToUpper() == "STATIC").Select((VarConfig u) => u.Name).ToList();
-                        vars2.@static = vars2.FlowVar.Where((KeyValuePair<string, object?> u) => staticVars.Contains(u.Key)).ToDictionary((KeyValuePair<string, object?> p) => p.Key, (KeyValuePair<string, object?> o) => o.Value);
+                        renderVars.@static = renderVars.FlowVar.Where((KeyValuePair<string, object?> u) => staticVars.Contains(u.Key)).ToDictionary((KeyValuePair<string, object?> p) => p.Key, (KeyValuePair<string, object?> o) => o.Value);
                     }
-                    if (vars2.ComplexVars.ContainsKey(id.ComplexWebFlowId.ToString()))
+                    if (renderVars.ComplexVars.ContainsKey(id.ComplexWebFlowId.ToString()))
                     {
-                        vars2.CurrentComplexVar = vars2.ComplexVars[id.ComplexWebFlowId.ToString()];
+                        renderVars.CurrentComplexVar = renderVars.ComplexVars[id.ComplexWebFlowId.ToString()];
                     }
-                    if (vars2.ComplexArgs.ContainsKey(id.ComplexWebFlowId.ToString()))
+                    if (renderVars.ComplexArgs.ContainsKey(id.ComplexWebFlowId.ToString()))
                     {
                         //只替换FlowVar 变量
-                        foreach (var key in vars2.ARG.Keys)
+                        foreach (var key in renderVars.ARG.Keys)
                         {
-                            var arg = vars2.ARG[key];
+                            var arg = renderVars.ARG[key];
                             if (NotKeywordRegex.Match(arg.Value.ToString()).Success)
                             {
                                 arg.Value = NotKeywordRegex.Replace(arg.Value, "{{FlowVar.$1}}");
                                 var generator = compiler.Compile(arg.Value);
-                                vars2.ARG[key].Value = generator.Render(vars);
+                                renderVars.ARG[key].Value = generator.Render(vars);
                             }
                         }
                     }
@@ -186,18 +186,18 @@ namespace ElviTor.Component.Common
                 generator1.ValueRequested += Generator_ValueRequested;
                 // In a parallel loop each branch renders with its own current item, chosen by
                 // CurrentParallelKey.
-                if (vars2.IsParallel)
+                if (renderVars.IsParallel)
                 {
                     // Each branch renders its own copy, so the caller's item is not overwritten.
-                    if (vars2 == vars) vars2 = vars.DeepClone();
-                    vars2.item = vars2.CurrentParallelForEachItems[id.CurrentParallelKey];
+                    if (renderVars == vars) renderVars = vars.DeepClone();
+                    renderVars.item = renderVars.CurrentParallelForEachItems[id.CurrentParallelKey];
                 }
-                input2 = generator1.Render(vars2);
-                return input2;
+                output = generator1.Render(renderVars);
+                return output;
             }
             catch (Exception ex)
             {
-                return input2 + " Error:" + ex.Message;
+                return output + " Error:" + ex.Message;
             }
            
         }

@@ -28,7 +28,7 @@ public class FormTagDefinition : InlineTagDefinition
     public override void GetText(TextWriter writer, Dictionary<string, object> arguments, Scope context)
     {
         var collection = (IEnumerable<string>)arguments["collection"];
-        var result = string.Join(", ", collection.Cast<Object>().Select(o => o.ToString()).Select(o => o));
+        var result = string.Join(", ", collection.Select(o => o.ToString()));
 
         writer.Write(result);
     }
@@ -85,7 +85,7 @@ public class First2TagDefinition : InlineTagDefinition
     public override void GetText(TextWriter writer, Dictionary<string, object> arguments, Scope context)
     {
         var collection = (IEnumerable<string>)arguments["collection"];
-        var result = collection.Cast<Object>().Select(o => o.ToString()).FirstOrDefault();
+        var result = collection.Select(o => o.ToString()).FirstOrDefault();
 
         writer.Write(result);
     }
@@ -109,7 +109,7 @@ public class JoinTagDefinition : InlineTagDefinition
     public override void GetText(TextWriter writer, Dictionary<string, object> arguments, Scope context)
     {
         var collection = (IEnumerable<string>)arguments["collection"];
-        var result = string.Join(", ", collection.Cast<Object>().Select(o => o.ToString()).Select(o => o));
+        var result = string.Join(", ", collection.Select(o => o.ToString()));
 
         writer.Write(result);
     }

@@ -165,7 +165,7 @@ namespace ElviTor.Component.IComponents
             // Only Create components register a shared object config. Entries are deduplicated on
             // object name plus category, and the list is static, so it is shared by every
             // component instance.
-            if (AllObjectConfigs.Where(u => u.ObjectName == ObjectConfig.ObjectName.ToString()
+            if (AllObjectConfigs.Where(u => u.ObjectName == ObjectConfig.ObjectName
                                             &&
                                             u.Category == Category).FirstOrDefault()
                 ==
@@ -223,15 +223,13 @@ namespace ElviTor.Component.IComponents
             // neither, the result is default(T1).
             if (dynObj is T1)
             {
-                T1 defObj2 = (T1)dynObj;
-                defObj1 = defObj2;
+                defObj1 = (T1)dynObj;
             }
             else
             {
                 if (dynObj is T2)
                 {
-                    T2 defObj2 = (T2)dynObj;
-                    defObj1 = defObj2;
+                    defObj1 = (T2)dynObj;
                 }
             }
             return defObj1!;
@@ -379,7 +377,7 @@ namespace ElviTor.Component.IComponents
                 {
                     // This lock is static, so template processing is serialized across all
                     // component instances.
-                    lock (obj)
+                    lock (combineLock)
                     {
                         var data = json.First?.ToString();
                         // Only strings containing both "{{" and "}}" are processed. Static
@@ -400,7 +398,7 @@ namespace ElviTor.Component.IComponents
             }
         }
 
-        static object obj = new object();
+        static object combineLock = new object();
 
         protected dynamic? GetObjectAsType<T>(dynamic input)
         {
@@ -484,13 +482,13 @@ namespace ElviTor.Component.IComponents
         /// <summary>
         /// 获取特定类型名称
         /// </summary>
-        protected string GetPrettyTypeName(Type type, bool is_full_name = false)
+        protected string GetPrettyTypeName(Type type, bool is_short_name = false)
         {
-            // The flag reads inverted: true gives the short Name and false gives FullName. For
+            // True gives the short Name and false gives FullName. For
             // List<int>, false turns "System.Collections.Generic.List`1[[System.Int32, ...]]" into
             // "System.Collections.Generic.List<System.Int32>", and true turns "List`1" into
             // "List<Int32>".
-            var name = is_full_name ? type.Name : type.FullName;
+            var name = is_short_name ? type.Name : type.FullName;
             // Any name containing "Collection[[" is returned as the bare Name with its arity
             // suffix, such as "ObservableCollection`1", and generic arguments are not expanded.
             if (name.Contains("Collection[["))
@@ -511,7 +509,7 @@ namespace ElviTor.Component.IComponents
                 var types = new List<string>();
                 foreach (var genericType in type.GenericTypeArguments)
                 {
-                    types.Add(GetPrettyTypeName(genericType, is_full_name));
+                    types.Add(GetPrettyTypeName(genericType, is_short_name));
                 }
 
                 // 组合类型名称

@@ -39,14 +39,14 @@ namespace ElviTor.Component.IComponents
                 // type replaces that type.
                 case JTokenType.Property:
                     var property = (JProperty)jToken;
-                    var newInputDataConfig1 = new InputDataConfig();
-                    newInputDataConfig1.Type = JTokenType.Array.ToString();
-                    newInputDataConfig1.Name = property.Name;
+                    var propertyConfig = new InputDataConfig();
+                    propertyConfig.Type = JTokenType.Array.ToString();
+                    propertyConfig.Name = property.Name;
                     foreach (JToken child in jToken)
                     {
-                        newInputDataConfig1 = ToInputDataConfig(child, newInputDataConfig1);
+                        propertyConfig = ToInputDataConfig(child, propertyConfig);
                     }
-                    inputDataConfig.Childs.Add(newInputDataConfig1);
+                    inputDataConfig.Childs.Add(propertyConfig);
                     break;
 
                 default:

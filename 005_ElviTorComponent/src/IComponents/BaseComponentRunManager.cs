@@ -274,12 +274,12 @@ namespace ElviTor.Component.IComponents
                 // numbers all reduce to one shape; each element is then cast to byte, e.g. 65.0
                 // becomes 65.
                 value = JsonConvert.DeserializeObject<List<double>>(JsonConvert.SerializeObject(value));
-                var decs = new byte[value.Count];
+                var bytes = new byte[value.Count];
                 for(int i=0;i<value.Count;i++)
                 {
-                    decs[i] = (byte)value[i];
+                    bytes[i] = (byte)value[i];
                 }
-                value = decs;
+                value = bytes;
             }
             else if (vType == "System.Int32" && value is string)
             {

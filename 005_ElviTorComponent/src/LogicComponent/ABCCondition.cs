@@ -26,40 +26,40 @@ namespace ElviTor.Component.LogicComponent
         /// </summary>
         public bool ToConditionBoolean(BaseComponentRunManager baseManager, string logic_type, IdConfig identify)
         {
-            var complex_health_condition = string.Empty;
+            var condition_text = string.Empty;
             try
             {
-                dynamic v1 = A.ToGetCondition(baseManager, identify).ToExecuteCondition(baseManager, identify).ToObject();
-                dynamic v2 = C.ToGetCondition(baseManager, identify).ToExecuteCondition(baseManager, identify).ToObject();
+                dynamic left = A.ToGetCondition(baseManager, identify).ToExecuteCondition(baseManager, identify).ToObject();
+                dynamic right = C.ToGetCondition(baseManager, identify).ToExecuteCondition(baseManager, identify).ToObject();
                 // Contains is tested before StartWith and EndWith, so an operator holding more
                 // than one of these names is handled as Contains.
                 if (B.@operator.Contains("Contains"))
                 {
-                    dynamic v = v1.Contains(v2);
+                    dynamic result = left.Contains(right);
                     // A leading "!" negates the result, so "!Contains" means "does not contain".
                     if (B.@operator.StartsWith("!"))
                     {
-                        v = !v;
+                        result = !result;
                     }
-                    return v;
+                    return result;
                 }
                 else if (B.@operator.Contains("StartWith"))
                 {
-                    dynamic v = v1.StartsWith(v2);
+                    dynamic result = left.StartsWith(right);
                     if (B.@operator.StartsWith("!"))
                     {
-                        v = !v;
+                        result = !result;
                     }
-                    return v;
+                    return result;
                 }
                 else if (B.@operator.Contains("EndWith"))
                 {
-                    dynamic v = v1.EndsWith(v2);
+                    dynamic result = left.EndsWith(right);
                     if (B.@operator.StartsWith("!"))
                     {
-                        v = !v;
+                        result = !result;
                     }
-                    return v;
+                    return result;
                 }
                 // Unary operators such as "===true" or "==null" take no right operand, so only A
                 // and the operator go into the expression.
@@ -67,28 +67,28 @@ namespace ElviTor.Component.LogicComponent
                 {
                     // When A is an expression, its text is used whole and the operator is left
                     // out.
-                    complex_health_condition = A.ToGetCondition(baseManager, identify) + " " + (A.type == "expression" ? "" : B.@operator.ToLower()) + " ";
+                    condition_text = A.ToGetCondition(baseManager, identify) + " " + (A.type == "expression" ? "" : B.@operator.ToLower()) + " ";
                 }
                 else
                 {
-                    complex_health_condition = A.ToGetCondition(baseManager, identify) + " " + (A.type == "expression" ? "" : B.@operator.ToLower()) + " " + (A.type == "expression" ? "" : C.ToGetCondition(baseManager, identify, B.@operator));
+                    condition_text = A.ToGetCondition(baseManager, identify) + " " + (A.type == "expression" ? "" : B.@operator.ToLower()) + " " + (A.type == "expression" ? "" : C.ToGetCondition(baseManager, identify, B.@operator));
                 }
-                if (!string.IsNullOrEmpty(complex_health_condition))
+                if (!string.IsNullOrEmpty(condition_text))
                 {
                     // Script engines read true and false in lowercase, so a bare "True" or "False"
                     // is lowered before it runs.
-                    if (complex_health_condition.Trim() == "False" || complex_health_condition.Trim() == "True")
+                    if (condition_text.Trim() == "False" || condition_text.Trim() == "True")
                     {
-                        complex_health_condition = complex_health_condition.ToLower();
+                        condition_text = condition_text.ToLower();
                     }
-                    return complex_health_condition.ToExecuteCondition(baseManager, identify).AsBoolean();
+                    return condition_text.ToExecuteCondition(baseManager, identify).AsBoolean();
                 }
             }
             catch (Exception ex)
             {
                 // The partial condition text is kept in the message to help trace the failing
                 // expression; the original exception type and stack are not kept.
-                throw new Exception("Condition error: " + ex.Message + " conditon:" + complex_health_condition);
+                throw new Exception("Condition error: " + ex.Message + " conditon:" + condition_text);
             }
 
             // Reached only when the built condition is empty.

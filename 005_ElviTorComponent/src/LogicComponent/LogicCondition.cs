@@ -22,11 +22,11 @@ namespace ElviTor.Component.LogicComponent
 
         public LogicCondition(string json)
         {
-            var ljson = JsonConvert.DeserializeObject<LogicCondition>(json);
-            this.conditions = ljson.conditions;
-            this.input_var = ljson.input_var;
-            this.output_var = ljson.output_var;
-            this.logic = ljson.logic;
+            var parsed = JsonConvert.DeserializeObject<LogicCondition>(json);
+            this.conditions = parsed.conditions;
+            this.input_var = parsed.input_var;
+            this.output_var = parsed.output_var;
+            this.logic = parsed.logic;
         }
 
         public string ToJson()
@@ -39,25 +39,25 @@ namespace ElviTor.Component.LogicComponent
         /// </summary>
         public bool ToConditionBoolean(ElviTor.Component.IComponents.BaseComponentRunManager baseManager, ElviTor.Libs.IdConfig identify)
         {
-            List<bool> cc = new List<bool>();
+            List<bool> trueResults = new List<bool>();
             bool isTrue = false;
             foreach (var c in conditions)
             {
                 bool res = c.ToConditionBoolean(baseManager, logic, identify);
                 if (res)
                 {
-                    cc.Add(res);
+                    trueResults.Add(res);
                 }
             }
             // "and" needs every condition true, so an empty list is true; "or" needs one, so an
             // empty list is false; any other logic value gives false.
             if (logic == "and")
             {
-                isTrue = cc.Count() == conditions.Count ? true : false;
+                isTrue = trueResults.Count() == conditions.Count ? true : false;
             }
             else if (logic == "or")
             {
-                isTrue = cc.Count() > 0 ? true : false;
+                isTrue = trueResults.Count() > 0 ? true : false;
             }
             return isTrue;
         }

@@ -70,13 +70,13 @@ namespace ElviTor.Component.LogicComponent
         {
             while (true)
             {
-                if (!queue.TryDequeue(out object returnObject))
+                if (!queue.TryDequeue(out object item))
                 {
                     break;
                 }
                 try
                 {
-                    ThreadRun(returnObject);
+                    ThreadRun(item);
                     Thread.Sleep(1);
                 }
                 catch (BreakException)

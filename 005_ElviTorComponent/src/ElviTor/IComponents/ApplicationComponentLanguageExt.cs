@@ -19,8 +19,8 @@ namespace ElviTor.IComponents
             // If several keys share the same translated value, the first one found wins.
             if (ApplicatinComponent.UIComponentLanguages.ContainsValue(key))
             {
-                var key1 = ApplicatinComponent.UIComponentLanguages.Where(u => u.Value == key).FirstOrDefault().Key;
-                return key1 ?? key;
+                var foundKey = ApplicatinComponent.UIComponentLanguages.Where(u => u.Value == key).FirstOrDefault().Key;
+                return foundKey ?? key;
             }
             return key;
         }

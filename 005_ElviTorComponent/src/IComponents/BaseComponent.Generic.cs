@@ -81,18 +81,18 @@ namespace ElviTor.Component.IComponents
             {
                 // A config that is already a TConfig is returned as it is, so changes made to it
                 // are kept.
-                if (componentConfig is TConfig a)
+                if (componentConfig is TConfig config)
                 {
-                    return a;
+                    return config;
                 }
                 else
                 {
                     // A JToken config is deep-cloned, serialized and deserialized again on every
                     // read. Each read returns a new TConfig, so changes to the returned object are
                     // not stored back.
-                    if (componentConfig is JToken j1)
+                    if (componentConfig is JToken token)
                     {
-                        var json = JsonConvert.SerializeObject(j1.DeepClone(), jsonSerializerSettings);
+                        var json = JsonConvert.SerializeObject(token.DeepClone(), jsonSerializerSettings);
                         return JsonConvert.DeserializeObject<TConfig>(json, jsonSerializerSettings);
                     }
                     // Any other config value, including null, gives default(TConfig).
@@ -119,14 +119,14 @@ namespace ElviTor.Component.IComponents
                     // With no input, ComponentRun still runs and receives default(TS).
                     if (inputDatasWithType is null)
                     {
-                        this.ComponentRun(default, out TR r1);
-                        outputDatas = r1;
+                        this.ComponentRun(default, out TR output);
+                        outputDatas = output;
                         IsValid = true;
                     }
-                    else if (inputDatasWithType is TS t1)
+                    else if (inputDatasWithType is TS input)
                     {
-                        this.ComponentRun(t1, out TR r2);
-                        outputDatas = r2;
+                        this.ComponentRun(input, out TR output);
+                        outputDatas = output;
                         IsValid = true;
                     }
                 }
@@ -228,16 +228,16 @@ namespace ElviTor.Component.IComponents
             // types must match exactly.
             if ((GetPrettyTypeName(typeof(TS1)) == CurrentInputType) && GetPrettyTypeName(typeof(TR)) == CurrentOutputType)
             {
-                if (inputDatasWithType is null || inputDatasWithType == null)
+                if (inputDatasWithType is null)
                 {
-                    this.ComponentRun(default, out TR r1);
-                    outputDatas = r1;
+                    this.ComponentRun(default, out TR output);
+                    outputDatas = output;
                     IsValid = true;
                 }
-                else if (inputDatasWithType is TS1 t1)
+                else if (inputDatasWithType is TS1 input)
                 {
-                    this.ComponentRun(t1, out TR r2);
-                    outputDatas = r2;
+                    this.ComponentRun(input, out TR output);
+                    outputDatas = output;
                     IsValid = true;
                 }
             }
@@ -291,16 +291,16 @@ namespace ElviTor.Component.IComponents
             // check.
             if ((GetPrettyTypeName(typeof(TS2)) == CurrentInputType) && GetPrettyTypeName(typeof(TR)) == CurrentOutputType)
             {
-                if (inputDatasWithType is null || inputDatasWithType == null)
+                if (inputDatasWithType is null)
                 {
-                    this.ComponentRun(default, out TR r1);
-                    outputDatas = r1;
+                    this.ComponentRun(default, out TR output);
+                    outputDatas = output;
                     IsValid = true;
                 }
-                else if (inputDatasWithType is TS2 t1)
+                else if (inputDatasWithType is TS2 input)
                 {
-                    this.ComponentRun(t1, out TR r2);
-                    outputDatas = r2;
+                    this.ComponentRun(input, out TR output);
+                    outputDatas = output;
                     IsValid = true;
                 }
             }
