@@ -14,8 +14,7 @@ public static class MustachExt
         {
             FormatCompiler compiler = new FormatCompiler();
             Generator generator = compiler.Compile(template);
-            string result = generator.Render(data);
-            return result;
+            return generator.Render(data);
         }
         else return template;
     }

@@ -380,7 +380,7 @@ internal class Program
 
 
         string category = "";
-        ElviTor.Component.IComponents.BaseComponent _basecomponent = null;
+        ElviTor.Component.IComponents.BaseComponent baseComponent = null;
         Dictionary<string, string> info = new Dictionary<string, string>();
         try
         {
@@ -401,7 +401,7 @@ internal class Program
                                 zip.ExtractFile(entry, out var entryBytes);
                                 // Dependencies are loaded before the component dll so its types
                                 // can resolve when GetTypes runs.
-                                var _assembly2 = AppDomain.CurrentDomain.Load(entryBytes);
+                                AppDomain.CurrentDomain.Load(entryBytes);
                             }
                             //描述
                             if (EntryFileName.EndsWith("package.json"))
@@ -438,7 +438,7 @@ internal class Program
                             if (EntryFileName.EndsWith(".dll") && EntryFileName.StartsWith("deps"))
                             {
                                 zip.ExtractFile(entry, out var entryBytes);
-                                var _assembly2 = AppDomain.CurrentDomain.Load(entryBytes);
+                                AppDomain.CurrentDomain.Load(entryBytes);
                             }
                         }
                         //加载组件文件
@@ -450,29 +450,29 @@ internal class Program
                             if (EntryFileName.EndsWith(".dll") && !EntryFileName.StartsWith("deps"))
                             {
                                 zip.ExtractFile(entry, out var entryBytes);
-                                var _assembly = AppDomain.CurrentDomain.Load(entryBytes);
+                                var assembly = AppDomain.CurrentDomain.Load(entryBytes);
 
-                                var _assemblyTypes = _assembly.GetTypes();
-                                foreach (var t in _assemblyTypes)
+                                var assemblyTypes = assembly.GetTypes();
+                                foreach (var t in assemblyTypes)
                                 {
                                     // Only the first type assignable to BaseComponent is used;
                                     // later ones in the dll are ignored.
                                     if (typeof(ElviTor.Component.IComponents.BaseComponent).IsAssignableFrom(t))
                                     {
-                                        _basecomponent = Activator.CreateInstance(t) as ElviTor.Component.IComponents.BaseComponent;
-                                        _basecomponent.DevName = info["dev_name"] ?? "";
-                                        _basecomponent.Version = info["version"] ?? "1.0.0";
-                                        _basecomponent.Key = info["key"] ?? "";
-                                        _basecomponent.Category = info.ContainsKey("category") ? info["category"] : "Other";
+                                        baseComponent = Activator.CreateInstance(t) as ElviTor.Component.IComponents.BaseComponent;
+                                        baseComponent.DevName = info["dev_name"] ?? "";
+                                        baseComponent.Version = info["version"] ?? "1.0.0";
+                                        baseComponent.Key = info["key"] ?? "";
+                                        baseComponent.Category = info.ContainsKey("category") ? info["category"] : "Other";
 
-                                        if (_basecomponent.ObjectConfig != null)
-                                            _basecomponent.ObjectConfig.Category = _basecomponent.Category.ToString();
+                                        if (baseComponent.ObjectConfig != null)
+                                            baseComponent.ObjectConfig.Category = baseComponent.Category.ToString();
 
-                                        _basecomponent.Tags = info.ContainsKey("tags") ? info["tags"] : "";
+                                        baseComponent.Tags = info.ContainsKey("tags") ? info["tags"] : "";
                                         // A missing sort_id gives 0, while a value that is not a
                                         // decimal makes Parse throw.
-                                        _basecomponent.SortId = info.ContainsKey("sort_id") ? decimal.Parse(info["sort_id"] ?? "0") : 0;
-                                        _basecomponent.UserId = 0;
+                                        baseComponent.SortId = info.ContainsKey("sort_id") ? decimal.Parse(info["sort_id"] ?? "0") : 0;
+                                        baseComponent.UserId = 0;
                                         break;
                                     }
                                 }
@@ -484,22 +484,22 @@ internal class Program
                         //加载语言
                         foreach (var entry in zip.ReadCentralDir())
                         {
-                            var EntryFileName = "zh";
+                            var language = "zh";
                             // A Resources file such as Resources/en.json is stored under language
                             // key "en".
-                            EntryFileName = Path.GetFileName(entry.FilenameInZip).Replace(".json", "");
+                            language = Path.GetFileName(entry.FilenameInZip).Replace(".json", "");
                             //获取 Resources
                             if (entry.FilenameInZip.StartsWith("Resources/"))
                             {
                                 zip.ExtractFile(entry, out var entryBytes);
                                 //读取Resources文件
-                                var word = Encoding.UTF8.GetString(entryBytes);
-                                componentFile.Languages[EntryFileName] = JsonConvert.DeserializeObject<Dictionary<string, string>>(word);
+                                var languageJson = Encoding.UTF8.GetString(entryBytes);
+                                componentFile.Languages[language] = JsonConvert.DeserializeObject<Dictionary<string, string>>(languageJson);
 
-                                EntryFileName = Path.GetFileNameWithoutExtension(entry.FilenameInZip);
+                                language = Path.GetFileNameWithoutExtension(entry.FilenameInZip);
                                 // With no component type found this is null and the exception ends
                                 // the loop in the catch below.
-                                _basecomponent.Languages.ToLoadLanguage(EntryFileName, word);
+                                baseComponent.Languages.ToLoadLanguage(language, languageJson);
                             }
                         }
                         var zipBytes = System.IO.File.ReadAllBytes(zipPath);
@@ -516,7 +516,7 @@ internal class Program
                     {
                         Console.WriteLine("Load component zip " + zipPath + " error:"+componentName+" "+ex.Message+"！");
                         // A descriptor missing its languages or hash is not written.
-                        _basecomponent = null;
+                        baseComponent = null;
                     }
                     //关闭压缩句柄
                     zip.Close();
@@ -536,22 +536,22 @@ internal class Program
 
         // Without a loaded component nothing is written; errors above are swallowed, so this is
         // the only sign of failure.
-        if (_basecomponent != null)
+        if (baseComponent != null)
         {
                
             //获取配置并保存hyyc文件
             componentFile.ComponentType = ElviTor.Libs.ComponentType.Component;
-            componentFile.Key = _basecomponent.Key;
-            componentFile.SortId = _basecomponent.SortId;
-            componentFile.Category = _basecomponent.Category.ToString();
-            componentFile.Version = _basecomponent.Version;
-            componentFile.Tags = _basecomponent.Tags;
+            componentFile.Key = baseComponent.Key;
+            componentFile.SortId = baseComponent.SortId;
+            componentFile.Category = baseComponent.Category.ToString();
+            componentFile.Version = baseComponent.Version;
+            componentFile.Tags = baseComponent.Tags;
             var bytes = System.IO.File.ReadAllBytes(zipPath);
 
-            componentFile.ComponentInput = JsonConvert.SerializeObject(_basecomponent.inputTypeConfigs);
-            componentFile.ComponentOutput = JsonConvert.SerializeObject(_basecomponent.outputTypeConfigs);
-            componentFile.ComponentDefaultConfig = JsonConvert.SerializeObject(_basecomponent.ComponentDefaultConfig);
-            componentFile.UserId = _basecomponent.UserId;
+            componentFile.ComponentInput = JsonConvert.SerializeObject(baseComponent.inputTypeConfigs);
+            componentFile.ComponentOutput = JsonConvert.SerializeObject(baseComponent.outputTypeConfigs);
+            componentFile.ComponentDefaultConfig = JsonConvert.SerializeObject(baseComponent.ComponentDefaultConfig);
+            componentFile.UserId = baseComponent.UserId;
             // The descriptor is written on Windows only; elsewhere the zip is the only output.
             if (Environment.OSVersion.Platform == PlatformID.Win32NT)
             {
@@ -606,13 +606,13 @@ internal class Program
         foreach (JProperty propertyjson in dependencies)
         {
      
-            string devName = propertyjson.Name;
-            if (devName.IndexOf("/") > -1)
+            string packageName = propertyjson.Name;
+            if (packageName.IndexOf("/") > -1)
             {
-                devName = devName.Substring(0, devName.IndexOf("/"));
+                packageName = packageName.Substring(0, packageName.IndexOf("/"));
             }
             // The component's own entry is skipped since its dll is added to the zip separately.
-            if (devName == ComponentProjectFileName)
+            if (packageName == ComponentProjectFileName)
             {
                continue;
             }
